@@ -1,0 +1,17 @@
+using Syvaza.UI.Components;
+using Syvaza.Entity;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+
+namespace Syvaza
+{
+	public partial class HomePage : BasePage
+	{
+		public HomePage ()
+		{
+			// Loads HomePage.xaml; its bindings need a BindingContext, which this constructor
+			// doesn't set.
+			InitializeComponent ();
+		}
+	}
+}

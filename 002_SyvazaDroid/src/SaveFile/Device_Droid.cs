@@ -1,0 +1,19 @@
+using Android.Bluetooth;
+using Syvaza.Droid.SaveFile;
+using Syvaza.SaveFile;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Device_Droid))]
+namespace Syvaza.Droid.SaveFile
+{
+    public class Device_Droid : IDevice
+    {
+        public string DeviceName()
+        {
+            // DefaultAdapter is null on devices without Bluetooth, which makes the next line
+            // throw.
+            BluetoothAdapter myDevice = BluetoothAdapter.DefaultAdapter;
+            string name = myDevice.Name;
+            return name;
+        }
+    }
+}

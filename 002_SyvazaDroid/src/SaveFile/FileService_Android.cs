@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Graphics;
+using Android.Hardware.Usb;
+using Android.Net;
+using Android.OS;
+using Java.IO;
+using Syvaza;
+using Syvaza.SaveFile;
+using Xamarin.Forms;
+
+namespace Syvaza.Droid.SaveFile
+{
+    public class FileService_Android : IFileServicePlatform
+    {
+        private readonly Context _context;
+
+        public FileService_Android()
+        {
+            _context = global::Android.App.Application.Context;
+        }
+
+        /// <summary>
+        /// Without emulated external storage the prefix stays empty and the result is the bare
+        /// "/Syvaza/".
+        /// </summary>
+        public string RootDir
+        {
+            get
+            {
+                string rootDir = String.Empty;
+                if (Android.OS.Environment.IsExternalStorageEmulated)
+                {
+                    rootDir = Android.OS.Environment.ExternalStorageDirectory.ToString();
+                }
+                return rootDir + "/Syvaza/";
+            }
+        }
+
+        public Task Show(string title, string message, string filePath, ContentPage pg, Action completionHandler)
+        {
+            // Without a dot, LastIndexOf gives -1 and the whole path is taken as the extension.
+            var ext = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
+            string mimeT = string.Empty;
+            switch (ext)
+            {
+                case "pdf":
+                    mimeT = "image/png";
+                    break;
+                case "jpg":
+                    mimeT = "image/jpg";
+                    break;
+                default:
+                    mimeT = "application/octetstream";
+                    break;
+            }
+
+            var sharingIntent1 = new Intent(Intent.ActionSend);
+            sharingIntent1.SetType(mimeT);
+            // A raw file URI; the read grant below only covers content URIs.
+            sharingIntent1.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + filePath));
+            sharingIntent1.PutExtra(Intent.ExtraText, string.Empty);
+            sharingIntent1.PutExtra(Intent.ExtraSubject, message ?? string.Empty);
+            sharingIntent1.AddFlags(ActivityFlags.GrantReadUriPermission);
+            // A chooser lets the user pick the target app every time; empty strings replace a null
+            // title or subject.
+            var intem1 = Intent.CreateChooser(sharingIntent1, title ?? string.Empty);
+            // SetFlags replaces rather than adds, so only NewTask remains, which is required when
+            // starting from an application context.
+            intem1.SetFlags(ActivityFlags.ClearTop);
+            intem1.SetFlags(ActivityFlags.NewTask);
+            _context.StartActivity(intem1);
+
+            return Task.FromResult(true);
+        }
+
+        #region Phat
+
+        /// <summary>
+        /// Returns the file's path, or an empty string on any failure.
+        /// </summary>
+        public async Task<string> SavePhotoAsync(byte[] data, string path)
+        {
+            try
+            {
+                using (Java.IO.File bitmapFile = new Java.IO.File(path))
+                {
+                    // CreateNewFile leaves an existing file in place; the stream below then
+                    // truncates it.
+                    bitmapFile.CreateNewFile();
+                    // write the bytes in file
+                    using (Java.IO.FileOutputStream outputStream = new Java.IO.FileOutputStream(bitmapFile))
+                    {
+                        await outputStream.WriteAsync(data);
+                    }
+
+                    path = bitmapFile.Path;
+                    //refresh gallery
+                    Android.Media.MediaScannerConnection.ScanFile(
+                        MainActivity.Instance,
+                        new String[] { bitmapFile.Path },
+                        new String[] { "image/png", "image/jpeg" },
+                        null);
+                }
+            }
+            catch
+            {
+                return "";
+            }
+
+            return path;
+        }
+
+
+        /// <summary>
+        /// Any existing file is removed first so the whole content is replaced; the given path is
+        /// returned unchanged.
+        /// </summary>
+        public string Save(MemoryStream stream, string path)
+        {
+            var localFile = new Java.IO.File(path);
+            if (localFile.Exists())
+                localFile.Delete();
+            var bitmapFile = new Java.IO.FileOutputStream(localFile);
+            bitmapFile.Write(stream.ToArray());
+
+            var p = localFile.Path;
+
+            bitmapFile.Flush();
+            bitmapFile.Close();
+
+            return path;
+        }
+        #endregion
+
+        /// <summary>
+        /// Returns whatever QuickZip.Zip returns for the listed files.
+        /// </summary>
+        public string ZipFile(List<string> arrFiles, string path)
+        {
+            return QuickZip.Zip(arrFiles, path);
+        }
+    }
+}
