@@ -106,6 +106,8 @@ namespace Syvaza
             containerBuilder.RegisterType<FloorPageViewModel>().AsSelf();
 
             containerBuilder.RegisterType<EditLevelPage>().AsSelf();
+            // EditLevelPage and EditLevelPopup are resolved with a plain object as their view model.
+            containerBuilder.RegisterType<object>().AsSelf();
             containerBuilder.RegisterType<EditLevelViewModel>().AsSelf();
             containerBuilder.RegisterType<EditLevelView>().AsSelf();
             containerBuilder.RegisterType<EditLevelView>().AsSelf();

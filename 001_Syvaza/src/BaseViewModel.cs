@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Syvaza
 {
@@ -23,6 +24,21 @@ namespace Syvaza
             PropertyChangedEventHandler handler = PropertyChanged;
 
             handler?.Invoke(this, eventArgs);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Stores the value and notifies for the calling property, also when the same instance is
+        /// assigned again after its items changed.
+        /// </summary>
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            field = value;
+            OnPropertyChanged(propertyName);
         }
     }
 }

@@ -1,6 +1,5 @@
 using Syvaza.UI.Components;
 using Syvaza.UI;
-using Syvaza.Entity;
 using Xamarin.Forms;
 
 namespace Syvaza

@@ -1,5 +1,4 @@
 using Syvaza.UI.Components;
-using Syvaza.Entity;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 

@@ -1,6 +1,7 @@
 using Autofac;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
@@ -40,7 +41,7 @@ namespace Syvaza.Services
         public IEnumerable<Project> GetProjects()
         {
             var projects = RunFunc(db => db.Table<Project>().ToListAsync());
-            return projects.OrderByDescending(u => u.Date);
+            return projects.OrderByDescending(u => DateTime.ParseExact(u.Date, "dd-MM-yy", CultureInfo.InvariantCulture));
         }
 
         public Project GetProject(int id)

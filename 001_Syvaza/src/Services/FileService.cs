@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Syvaza.SaveFile;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Syvaza.Services.FileService))]
 namespace Syvaza.Services
 {
     public class FileService : IFileService

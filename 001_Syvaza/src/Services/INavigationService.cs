@@ -25,7 +25,7 @@ namespace Syvaza.Services
         Task<bool> DisplayPromt(string title, string message, string accept = null, string cancel = null);
         void ShowProgressDialog();
         void HideProgressDialog();
-        Task<string> DisplayActionSheet(string title, string message, string[] buttons);
+        Task<string> DisplayActionSheet(string title, string message, params string[] buttons);
         /// <summary>
         /// Holds the currently shown popup, or null when none is open.
         /// </summary>

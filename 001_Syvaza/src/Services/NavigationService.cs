@@ -88,7 +88,7 @@ namespace Syvaza.Services
 			return await App.Instance.MainPage.DisplayAlert(title, message, accept, cancel);
 		}
 
-        public async Task<string> DisplayActionSheet(string title, string message, string[] buttons)
+        public async Task<string> DisplayActionSheet(string title, string message, params string[] buttons)
         {
             // The title argument is ignored; message is shown as the sheet title and "Cancel" is
             // always added.

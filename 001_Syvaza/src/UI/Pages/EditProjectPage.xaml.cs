@@ -1,5 +1,4 @@
 #pragma warning disable CC0021 // Use nameof
-using Syvaza.Properties;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

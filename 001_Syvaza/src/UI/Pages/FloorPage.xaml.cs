@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Syvaza.Services;
 using Syvaza.UI.Components;
-using Syvaza.Util;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

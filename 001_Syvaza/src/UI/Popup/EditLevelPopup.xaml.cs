@@ -1,5 +1,4 @@
 using Autofac;
-using Syvaza.Inputs;
 using Syvaza.Services;
 using Syvaza.UI.Components;
 using Xamarin.Forms;
