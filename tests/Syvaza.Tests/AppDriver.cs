@@ -1,0 +1,127 @@
+using Autofac;
+using Autofac.Core;
+using Plugin.InAppBilling;
+using Syvaza.Data;
+using Syvaza.Headless;
+using Syvaza.Services;
+using Syvaza.UI.Components;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Syvaza.Tests;
+
+/// <summary>
+/// Starts the real App on the headless host in a data folder of its own and acts on it as a user
+/// does: presses the buttons on screen, answers dialogs and goes back.
+/// </summary>
+public sealed class AppDriver
+{
+    public App App { get; private set; }
+    public string DataDir { get; }
+
+    public AppDriver()
+    {
+        // Services of earlier tests' apps are only weakly subscribed to the messages; collect them.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        DataDir = Directory.CreateTempSubdirectory("syvaza-test").FullName;
+        Environment.SetEnvironmentVariable("SYVAZA_DATA", DataDir);
+        Environment.SetEnvironmentVariable("SYVAZA_PHOTO", null);
+        CrossInAppBilling.Current.OwnedProducts.Clear();
+        CrossInAppBilling.Current.NextError = null;
+        HeadlessPlatform.Dialogs.Alerts.Clear();
+        HeadlessPlatform.Dialogs.Sheets.Clear();
+        HeadlessPlatform.Dialogs.AlertAnswers.Clear();
+        HeadlessPlatform.Dialogs.SheetAnswers.Clear();
+    }
+
+    /// <summary>What the start does: the App with no platform module, on the headless host.</summary>
+    public AppDriver Start()
+    {
+        App = new App(new IModule[0]);
+        HeadlessPlatform.Start(App);
+        return this;
+    }
+
+    public Page Page => ((NavigationPage)App.MainPage).CurrentPage;
+
+    public T ViewModel<T>() => (T)Page.BindingContext;
+
+    public T Resolve<T>() => App.Container.Resolve<T>();
+
+    public IEnumerable<T> OnScreen<T>() where T : Element => Page.Descendants().OfType<T>().Where(e => e is not VisualElement v || IsShown(v));
+
+    public T Named<T>(string name) where T : Element => Page.FindByName<T>(name);
+
+    public List<AlertArguments> Alerts => HeadlessPlatform.Dialogs.Alerts;
+
+    public void Drain() => HeadlessPlatform.Ui.Drain();
+
+    /// <summary>Presses the text button with that text.</summary>
+    public void Press(string text)
+    {
+        var button = OnScreen<Button>().First(b => b.Text == text);
+        ((IButtonController)button).SendClicked();
+        Drain();
+    }
+
+    /// <summary>Taps the image button showing that picture.</summary>
+    public void Tap(string image, Element within = null)
+    {
+        var buttons = within == null ? OnScreen<FitImageButton>() : within.Descendants().OfType<FitImageButton>();
+        Renderers.Tap(buttons.First(b => b.Image?.File == image));
+        Drain();
+    }
+
+    /// <summary>Queues the answers to the next alerts: true accepts.</summary>
+    public void Answer(params bool[] answers)
+    {
+        foreach (var answer in answers)
+        {
+            HeadlessPlatform.Dialogs.AlertAnswers.Enqueue(answer);
+        }
+    }
+
+    public void AnswerSheet(string button) => HeadlessPlatform.Dialogs.SheetAnswers.Enqueue(button);
+
+    public void Back()
+    {
+        App.MainPage.SendBackButtonPressed();
+        Drain();
+    }
+
+    /// <summary>Types into the captioned entry with that description.</summary>
+    public void Type(string description, string text)
+    {
+        OnScreen<EditableBlue>().First(e => e.Description == description).Caption = text;
+        Drain();
+    }
+
+    /// <summary>Stores a project with its levels, as an earlier run of the app would have.</summary>
+    public Project Seed(string name, params string[] levels)
+    {
+        var repository = App == null ? new DatabaseRepository() : Resolve<IRepository>();
+        var project = new Project { Name = name, Prefix = "S", Start = "001", Date = "01-02-24" };
+        repository.SaveProject(project);
+        foreach (var level in levels)
+        {
+            repository.SaveLevel(new Level { Name = level, ProjectId = project.Id.Value, Image = "$defaultBackground$" });
+        }
+
+        return project;
+    }
+
+    static bool IsShown(VisualElement element)
+    {
+        for (Element e = element; e != null; e = e.Parent)
+        {
+            if (e is VisualElement v && !v.IsVisible)
+            {
+                return false;
+            }
+        }
+
+        return true;
+    }
+}
