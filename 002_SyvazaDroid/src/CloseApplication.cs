@@ -1,6 +1,8 @@
 using Android.OS;
+using Syvaza.Droid;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(CloseApplication))]
 namespace Syvaza.Droid
 {
     public class CloseApplication : ICloseApplication

@@ -7,7 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: ResolutionGroupName("Syvaza")]
-[assembly: ExportEffect(typeof(FrameRoutingEffect), "FrameRoutingEffect")]
+[assembly: ExportEffect(typeof(Syvaza.Droid.Effects.FrameRoutingEffect), "FrameEffect")]
 namespace Syvaza.Droid.Effects
 {
     /// <summary>

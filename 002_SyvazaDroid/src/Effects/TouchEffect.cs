@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Syvaza.Droid.Effects;
 
-[assembly: ExportEffect(typeof(TouchEffect), "TouchEffect")]
+[assembly: ExportEffect(typeof(Syvaza.Droid.Effects.TouchEffect), "TouchEffect")]
 namespace Syvaza.Droid.Effects
 {
     /// <summary>

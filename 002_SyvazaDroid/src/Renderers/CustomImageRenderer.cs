@@ -3,14 +3,15 @@ using Android.Content;
 using Android.Views;
 using Syvaza.Droid;
 using Syvaza.Droid.Renderers;
+using Syvaza.UI.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Image), typeof(CustomImageRenderer))]
+[assembly: ExportRenderer(typeof(CustomImage), typeof(CustomImageRenderer))]
 namespace Syvaza.Droid.Renderers
 {
     /// <summary>
-    /// Replaces the renderer for every Image, not only CustomImage.
+    /// Renders CustomImage only; plain Images keep the default renderer.
     /// </summary>
     public class CustomImageRenderer : ImageRenderer
     {

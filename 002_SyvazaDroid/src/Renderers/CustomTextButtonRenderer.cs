@@ -1,8 +1,11 @@
 using Android.Content;
 using Syvaza.Droid;
+using Syvaza.Droid.Renderers;
+using Syvaza.UI.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomTextButton), typeof(CustomTextButtonRenderer))]
 namespace Syvaza.Droid.Renderers
 {
     public class CustomTextButtonRenderer : ButtonRenderer

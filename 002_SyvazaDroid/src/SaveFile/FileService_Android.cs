@@ -9,9 +9,11 @@ using Android.Net;
 using Android.OS;
 using Java.IO;
 using Syvaza;
+using Syvaza.Droid.SaveFile;
 using Syvaza.SaveFile;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(FileService_Android))]
 namespace Syvaza.Droid.SaveFile
 {
     public class FileService_Android : IFileServicePlatform
