@@ -62,4 +62,89 @@ public class HomeTests(Host host)
         Assert.Equal("Ground", level.Name);
         Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(level.Image));
     });
+
+    [Fact]
+    public void Help_opens_the_support_address() => host.Run(app =>
+    {
+        app.Start();
+        app.Press("Help");
+        Assert.Equal("https://support.example/kb/mobile/", HeadlessPlatform.Services.OpenedUris.Last().ToString());
+    });
+
+    [Fact]
+    public void Delete_asks_first_then_removes_the_project_with_all_it_holds() => host.Run(app =>
+    {
+        var project = app.Seed("Hall", "Ground");
+        app.Start();
+        var repository = app.Resolve<IRepository>();
+        var level = repository.GetLevels(project.Id.Value).Single();
+        var scan = new Scan { Name = "S001", Type = Scan.ScanTypeId, LevelId = level.Id.Value };
+        var other = new Scan { Name = "S002", Type = Scan.ScanTypeId, LevelId = level.Id.Value };
+        repository.SaveScan(scan);
+        repository.SaveScan(other);
+        repository.SaveLink(new Link { StartScanId = scan.Id.Value, EndScanId = other.Id.Value });
+        var list = app.Named<ListView>("projectsList");
+
+        app.Tap("delete_project.png", ((ViewCell)list.TemplatedItems[0]).View);
+        Assert.Equal("Delete", app.Alerts.Last().Title);
+        Assert.Single(repository.GetProjects());
+
+        app.Answer(true);
+        app.Tap("delete_project.png", ((ViewCell)list.TemplatedItems[0]).View);
+        Assert.Empty(repository.GetProjects());
+        Assert.Empty(repository.GetLevels(project.Id.Value));
+        Assert.Null(repository.GetScan(scan.Id.Value));
+        Assert.Empty(repository.GetLinks(other.Id.Value));
+        Assert.Empty(list.TemplatedItems);
+    });
+
+    [Fact]
+    public void Selecting_a_project_opens_its_floor_page_on_the_first_level() => host.Run(app =>
+    {
+        app.Seed("Hall", "Ground", "First");
+        app.Start();
+
+        app.Named<ListView>("projectsList").NotifyRowTapped(0, null);
+        app.Drain();
+
+        Assert.IsType<FloorPage>(app.Page);
+        Assert.Equal("Hall", app.Resolve<IProjectService>().Project.Name);
+        Assert.Equal("Ground", app.Resolve<IMapService>().ActiveLevel.Name);
+    });
+
+    [Fact]
+    public void Back_on_the_home_page_closes_the_app() => host.Run(app =>
+    {
+        app.Start();
+        app.Back();
+        Assert.True(HeadlessPlatform.Ui.IsClosed);
+    });
+
+    [Fact]
+    public void Leaving_the_wizard_asks_only_when_something_was_typed() => host.Run(app =>
+    {
+        app.Start();
+        app.Press("Add project");
+        app.Press("Cancel");
+        Assert.IsType<HomePage>(app.Page);
+        Assert.Empty(app.Alerts);
+
+        app.Press("Add project");
+        app.Type("Project name", "Hall");
+        app.Press("Cancel");
+        Assert.Equal("Warning", app.Alerts.Last().Title);
+        Assert.IsType<NewProjectPage>(app.Page);
+        app.Answer(true);
+        app.Press("Cancel");
+        Assert.IsType<HomePage>(app.Page);
+
+        app.Press("Add project");
+        app.Type("Project name", "Hall");
+        app.Type("Scan name prefix", "S");
+        app.Type("Scan number start", "1");
+        app.Press("Next");
+        app.Press("Previous");
+        Assert.IsType<NewProjectPage>(app.Page);
+        Assert.Empty(app.Resolve<IRepository>().GetProjects());
+    });
 }
