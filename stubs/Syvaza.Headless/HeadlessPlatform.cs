@@ -17,7 +17,7 @@ public sealed class UiLoop : SynchronizationContext
     readonly BlockingCollection<Action> _queue = new();
     public int ThreadId { get; } = Environment.CurrentManagedThreadId;
     public bool IsUiThread => Environment.CurrentManagedThreadId == ThreadId;
-    public bool IsClosed { get; private set; }
+    public bool IsClosed { get; internal set; }
     public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));
     public override void Send(SendOrPostCallback d, object state) { if (IsUiThread) d(state); else throw new NotSupportedException(); }
     public void Post(Action a) => _queue.Add(a);
@@ -147,6 +147,7 @@ public static class HeadlessPlatform
     /// <summary>Stands in for LoadApplication: the app sets its MainPage when it starts, and every element entering the tree is "rendered".</summary>
     public static void Start(Application app)
     {
+        Ui.IsClosed = false;
         var hooked = new HashSet<NavigationPage>();
         app.DescendantAdded += (_, e) => Render(e.Element, hooked);
         app.PropertyChanging += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) app.MainPage?.SendDisappearing(); };

@@ -21,10 +21,6 @@ public sealed class AppDriver
 
     public AppDriver()
     {
-        // Services of earlier tests' apps are only weakly subscribed to the messages; collect them.
-        GC.Collect();
-        GC.WaitForPendingFinalizers();
-        GC.Collect();
         DataDir = Directory.CreateTempSubdirectory("syvaza-test").FullName;
         Environment.SetEnvironmentVariable("SYVAZA_DATA", DataDir);
         Environment.SetEnvironmentVariable("SYVAZA_PHOTO", null);
@@ -40,6 +36,11 @@ public sealed class AppDriver
     public AppDriver Start()
     {
         App = new App(new IModule[0]);
+        // The apps of earlier tests, no longer current, are only weakly subscribed to the
+        // messages; collect them.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
         HeadlessPlatform.Start(App);
         return this;
     }
@@ -110,6 +111,45 @@ public sealed class AppDriver
         }
 
         return project;
+    }
+
+    /// <summary>Starts with a stored project of those levels and opens it from the home page.</summary>
+    public Project OpenProject(params string[] levels)
+    {
+        var project = Seed("Hall", levels);
+        Start();
+        Named<ListView>("projectsList").NotifyRowTapped(0, null);
+        Drain();
+        return project;
+    }
+
+    public Map Map => Named<Map>("map");
+
+    public List<ScanMarker> Markers => Map.Descendants().OfType<ScanMarker>().ToList();
+
+    public ScanMarker Marker(string name) => Markers.Single(m => m.ScanData.Name == name);
+
+    /// <summary>A touch on the plan at a point in plan pixels.</summary>
+    public void TouchPlan(double x, double y)
+    {
+        var marker = Map.ConvertDBCoordinateToMarker(new Point(x, y));
+        Renderers.Touch(Map.Descendants().OfType<CustomImage>().Single(), new Point(marker.X + ScanMarker.ButtonWidth / 2.0, marker.Y + ScanMarker.ImageHeight));
+        Drain();
+    }
+
+    public void TapMarker(string name)
+    {
+        var marker = Marker(name);
+        ((TapGestureRecognizer)marker.GestureRecognizers.Single(g => g is TapGestureRecognizer)).SendTapped(marker);
+        Drain();
+    }
+
+    /// <summary>Places a scan or target through the menu, as the user does.</summary>
+    public Scan Place(string mode, double x, double y)
+    {
+        Press(mode);
+        TouchPlan(x, y);
+        return Resolve<IMapService>().ScanList.OrderBy(s => s.Id).Last();
     }
 
     static bool IsShown(VisualElement element)
