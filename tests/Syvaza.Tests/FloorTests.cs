@@ -3,6 +3,7 @@ using SkiaSharp.Views.Forms;
 using Syvaza.Data;
 using Syvaza.Services;
 using Syvaza.UI.Components;
+using Syvaza.UI.Pages;
 using Syvaza.ViewModels;
 using Xamarin.Forms;
 using Xunit;
@@ -117,6 +118,160 @@ public class FloorTests(Host host)
         Assert.InRange(stored.X, 488, 492);
         Assert.InRange(stored.Y, 443, 447);
         Assert.NotEqual(start, new Point(app.Marker("S001").TranslationX, app.Marker("S001").TranslationY));
+    });
+
+    [Fact]
+    public void Rename_refuses_an_empty_name_and_stores_an_accepted_one() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+        var scan = app.Place("Add scan", 400, 400);
+        app.Place("Add target", 600, 600);
+        app.TapMarker("S001");
+
+        app.Press("Rename");
+        Assert.Equal("Scan name", app.OnScreen<EditableBlue>().Single().Description);
+        app.Type("Scan name", "");
+        app.Press("Accept");
+        Assert.Equal("Scan name is required", app.Alerts.Last().Message);
+
+        app.Type("Scan name", "Hall7");
+        app.Press("Accept");
+        Assert.Equal("Hall7", app.Resolve<IRepository>().GetScan(scan.Id.Value).Name);
+        Assert.Empty(app.OnScreen<EditScanPopup>());
+        Assert.Equal(MapMode.EditScan, app.ViewModel<FloorPageViewModel>().CurrentMode);
+
+        app.Press("Rename");
+        app.Press("Cancel");
+        Assert.Empty(app.OnScreen<EditScanPopup>());
+
+        app.TapMarker("T001");
+        app.Press("Rename");
+        app.Type("Target name", " ");
+        app.Press("Accept");
+        Assert.Equal("Target name is required", app.Alerts.Last().Message);
+    });
+
+    [Fact]
+    public void Delete_removes_the_selected_scan_with_its_links() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+        var a = app.Place("Add scan", 200, 200);
+        var b = app.Place("Add scan", 600, 200);
+        app.Resolve<IMapService>().AddLink(a, b);
+
+        app.TapMarker("S001");
+        app.Press("Delete");
+
+        var repository = app.Resolve<IRepository>();
+        Assert.Null(repository.GetScan(a.Id.Value));
+        Assert.Empty(repository.GetLinks(b.Id.Value));
+        Assert.Equal(new[] { "S002" }, app.Markers.Select(m => m.ScanData.Name));
+        Assert.Equal(MapMode.Default, app.ViewModel<FloorPageViewModel>().CurrentMode);
+    });
+
+    [Fact]
+    public void Link_mode_links_two_scans_also_across_levels_but_not_targets() => host.Run(app =>
+    {
+        var project = app.OpenProject("Ground", "First");
+        var a = app.Place("Add scan", 200, 200);
+        var b = app.Place("Add scan", 600, 200);
+        app.Place("Add target", 900, 900);
+        var repository = app.Resolve<IRepository>();
+        var mapService = app.Resolve<IMapService>();
+        var upstairs = new Scan { Name = "S010", Type = Scan.ScanTypeId, X = 500, Y = 500, LevelId = repository.GetLevels(project.Id.Value)[1].Id.Value };
+        repository.SaveScan(upstairs);
+
+        app.TapMarker("S001");
+        app.Press("Link");
+        Assert.DoesNotContain(app.Markers, m => m.ScanData.IsTarget);
+        app.TapMarker("S002");
+        Assert.Equal(b.Id, repository.GetLinks(a.Id.Value).Single().EndScanId);
+        Assert.Equal(MapMode.EditScan, app.ViewModel<FloorPageViewModel>().CurrentMode);
+
+        app.Press("Link");
+        app.Press("Levels");
+        var levels = app.OnScreen<LevelListPopup>().Single();
+        Assert.DoesNotContain(levels.Descendants().OfType<FitImageButton>(), button => button.Image?.File == "edit.png" && button.IsVisible);
+        levels.FindByName<ListView>("floorsList").NotifyRowTapped(1, null);
+        app.Drain();
+        Assert.Equal("First", mapService.ActiveLevel.Name);
+        app.TapMarker("S010");
+        Assert.Equal(upstairs.Id, repository.GetLinks(a.Id.Value).Last().EndScanId);
+        Assert.Equal("Ground", mapService.ActiveLevel.Name);
+        Assert.Equal("scanMultiSelected", ((FileImageSource)app.Marker("S001").Descendants().OfType<Image>().First().Source).File);
+    });
+
+    [Fact]
+    public void Unlink_removes_every_link_of_the_selected_scan() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+        var a = app.Place("Add scan", 200, 200);
+        var b = app.Place("Add scan", 600, 200);
+        var c = app.Place("Add scan", 600, 600);
+        var mapService = app.Resolve<IMapService>();
+        mapService.AddLink(a, b);
+        mapService.AddLink(c, a);
+        mapService.AddLink(b, c);
+
+        app.TapMarker("S001");
+        app.Press("Unlink");
+
+        var repository = app.Resolve<IRepository>();
+        Assert.Empty(repository.GetLinks(a.Id.Value));
+        Assert.Single(repository.GetLinks(b.Id.Value));
+    });
+
+    [Fact]
+    public void The_labels_toggle_hides_and_shows_the_marker_names() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+        app.Place("Add scan", 200, 200);
+        Assert.All(app.Marker("S001").Descendants().OfType<Label>(), label => Assert.True(label.IsVisible));
+
+        app.Tap("toggle_on.png");
+        Assert.All(app.Marker("S001").Descendants().OfType<Label>(), label => Assert.False(label.IsVisible));
+
+        app.Tap("toggle_off.png");
+        Assert.All(app.Marker("S001").Descendants().OfType<Label>(), label => Assert.True(label.IsVisible));
+    });
+
+    [Fact]
+    public void Back_closes_the_popup_then_the_selection_then_the_mode_then_asks_to_exit() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+        app.Place("Add scan", 200, 200);
+        var vm = app.ViewModel<FloorPageViewModel>();
+        app.TapMarker("S001");
+        app.Press("Rename");
+
+        app.Back();
+        Assert.Empty(app.OnScreen<EditScanPopup>());
+        Assert.NotNull(vm.SelectedScan);
+        app.Back();
+        Assert.Null(vm.SelectedScan);
+        app.Press("Add target");
+        app.Back();
+        Assert.Equal(MapMode.Default, vm.CurrentMode);
+        Assert.Empty(app.Alerts);
+
+        app.Back();
+        Assert.Equal("Confirm Exit", app.Alerts.Single().Title);
+        Assert.IsType<FloorPage>(app.Page);
+    });
+
+    [Fact]
+    public void Exit_returns_home_and_clears_the_open_project() => host.Run(app =>
+    {
+        app.OpenProject("Ground");
+
+        app.Tap("home.png");
+        Assert.IsType<FloorPage>(app.Page);
+        app.Answer(true);
+        app.Tap("home.png");
+
+        Assert.IsType<HomePage>(app.Page);
+        Assert.Null(app.Resolve<IProjectService>().Project);
+        Assert.Null(app.Resolve<IMapService>().ActiveLevel);
     });
 
     static SKColor PixelOnLines(AppDriver app, double x, double y)

@@ -433,6 +433,7 @@ namespace Syvaza.ViewModels
             if (this.CurrentMode != MapMode.Default)
             {
                 this.mapService.SetMapMode(MapMode.Default);
+                return true;
             }
 
             this.PromtExit();
