@@ -118,7 +118,8 @@ public sealed class AppDriver
     {
         var project = Seed("Hall", levels);
         Start();
-        Named<ListView>("projectsList").NotifyRowTapped(0, null);
+        var list = Named<ListView>("projectsList");
+        list.NotifyRowTapped(list.ItemsSource.Cast<ProjectListItem>().ToList().FindIndex(item => item.Project.Id == project.Id), null);
         Drain();
         return project;
     }
