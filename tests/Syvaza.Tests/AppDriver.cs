@@ -7,6 +7,7 @@ using Syvaza.Services;
 using Syvaza.UI.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xunit;
 
 namespace Syvaza.Tests;
 
@@ -58,6 +59,18 @@ public sealed class AppDriver
     public List<AlertArguments> Alerts => HeadlessPlatform.Dialogs.Alerts;
 
     public void Drain() => HeadlessPlatform.Ui.Drain();
+
+    /// <summary>Pumps the UI loop until work running off it has brought the condition about.</summary>
+    public void WaitFor(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "timed out");
+            Thread.Sleep(10);
+            Drain();
+        }
+    }
 
     /// <summary>Presses the text button with that text.</summary>
     public void Press(string text)
