@@ -10,8 +10,14 @@ var app = new App(new IModule[0]);
 HeadlessPlatform.Start(app);
 
 var page = ((NavigationPage)app.MainPage).CurrentPage;
-Console.WriteLine(page.GetType().Name);
+Console.WriteLine(page.GetType().Name + ": Projects");
 var projects = page.FindByName<ListView>("projectsList");
+if (projects.TemplatedItems.Count == 0)
+{
+    Console.WriteLine("  (none)");
+}
+
+
 for (var i = 0; i < projects.TemplatedItems.Count; i++)
 {
     var labels = ((ViewCell)projects.TemplatedItems[i]).View.Descendants().OfType<Label>();
