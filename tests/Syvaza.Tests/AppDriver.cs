@@ -151,6 +151,25 @@ public sealed class AppDriver
         Drain();
     }
 
+    /// <summary>The picture the marker of that scan shows.</summary>
+    public string Icon(string name) => ((FileImageSource)Marker(name).Descendants().OfType<Image>().First().Source).File;
+
+    /// <summary>Makes the camera and photo library return a copy of plan.png, an 800x400 picture.</summary>
+    public string Photo()
+    {
+        var photo = Path.Combine(DataDir, "plan.png");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "plan.png"), photo, true);
+        Environment.SetEnvironmentVariable("SYVAZA_PHOTO", photo);
+        return photo;
+    }
+
+    /// <summary>Taps the edit button of a row of the open levels list.</summary>
+    public void EditLevel(int row)
+    {
+        var list = OnScreen<LevelListPopup>().Single().FindByName<ListView>("floorsList");
+        Tap("edit.png", ((ViewCell)list.TemplatedItems[row]).View);
+    }
+
     public void TapMarker(string name)
     {
         var marker = Marker(name);

@@ -34,8 +34,8 @@ public class FloorTests(Host host)
         Assert.Equal("mapBackground.png", ((FileImageSource)plan.Source).File);
         var room = app.Marker("Room12");
         Assert.Equal(new[] { "Room", "12" }, room.Descendants().OfType<Label>().Select(l => l.Text));
-        Assert.Equal("scan", ((FileImageSource)room.Descendants().OfType<Image>().First().Source).File);
-        Assert.Equal("scanMulti", ((FileImageSource)app.Marker("S002").Descendants().OfType<Image>().First().Source).File);
+        Assert.Equal("scan", app.Icon("Room12"));
+        Assert.Equal("scanMulti", app.Icon("S002"));
         // The marker's icon stands on the scan's point.
         Assert.Equal(app.Map.ConvertDBCoordinateToMarker(new Point(200, 300)), new Point(room.TranslationX, room.TranslationY));
 
@@ -71,7 +71,7 @@ public class FloorTests(Host host)
         var target = app.Place("Add target", 400, 400);
 
         Assert.Equal(("T001", Scan.TargetTypeId), (target.Name, target.Type));
-        Assert.Equal("target", ((FileImageSource)app.Marker("T001").Descendants().OfType<Image>().First().Source).File);
+        Assert.Equal("target", app.Icon("T001"));
     });
 
     [Fact]
@@ -86,7 +86,7 @@ public class FloorTests(Host host)
 
         app.TapMarker("S001");
         Assert.Equal(MapMode.EditScan, vm.CurrentMode);
-        Assert.Equal("scanSelected", ((FileImageSource)app.Marker("S001").Descendants().OfType<Image>().First().Source).File);
+        Assert.Equal("scanSelected", app.Icon("S001"));
         Assert.True(app.Map.LinkList.Single().IsSelected);
         Assert.Contains(app.OnScreen<Button>(), button => button.Text == "Link");
 
@@ -198,7 +198,7 @@ public class FloorTests(Host host)
         app.TapMarker("S010");
         Assert.Equal(upstairs.Id, repository.GetLinks(a.Id.Value).Last().EndScanId);
         Assert.Equal("Ground", mapService.ActiveLevel.Name);
-        Assert.Equal("scanMultiSelected", ((FileImageSource)app.Marker("S001").Descendants().OfType<Image>().First().Source).File);
+        Assert.Equal("scanMultiSelected", app.Icon("S001"));
     });
 
     [Fact]

@@ -48,9 +48,7 @@ public class HomeTests(Host host)
 
         app.Press("Next");
         Assert.Equal("Level name is required", app.Alerts.Last().Message);
-        var photo = Path.Combine(app.DataDir, "plan.png");
-        File.WriteAllBytes(photo, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "plan.png")));
-        Environment.SetEnvironmentVariable("SYVAZA_PHOTO", photo);
+        var photo = app.Photo();
         app.Press("Photo library");
         app.Type("Level name", "Ground");
         app.Press("Next");

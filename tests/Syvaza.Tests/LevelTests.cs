@@ -45,9 +45,7 @@ public class LevelTests(Host host)
         app.Press("Save");
         Assert.Equal("A Level with the same name exists", app.Alerts.Last().Message);
 
-        var photo = Path.Combine(app.DataDir, "plan.png");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "plan.png"), photo);
-        Environment.SetEnvironmentVariable("SYVAZA_PHOTO", photo);
+        app.Photo();
         app.Press("Take photo");
         app.Type("Level name", "First");
         app.Press("Save");
@@ -69,13 +67,10 @@ public class LevelTests(Host host)
     {
         var project = app.OpenProject("Ground", "First");
         app.Press("Levels");
-        var list = app.OnScreen<LevelListPopup>().Single();
-        app.Tap("edit.png", ((ViewCell)list.FindByName<ListView>("floorsList").TemplatedItems[0]).View);
+        app.EditLevel(0);
 
         Assert.True(app.OnScreen<GradientButton>().First(b => b.Text == "Photo library").IsEnabled);
-        var photo = Path.Combine(app.DataDir, "plan.png");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "plan.png"), photo);
-        Environment.SetEnvironmentVariable("SYVAZA_PHOTO", photo);
+        app.Photo();
         app.Press("Photo library");
         app.Type("Level name", "Basement");
         app.Press("Save");
@@ -88,8 +83,7 @@ public class LevelTests(Host host)
         app.Press("Close");
         app.Place("Add scan", 100, 100);
         app.Press("Levels");
-        list = app.OnScreen<LevelListPopup>().Single();
-        app.Tap("edit.png", ((ViewCell)list.FindByName<ListView>("floorsList").TemplatedItems[0]).View);
+        app.EditLevel(0);
         Assert.False(app.OnScreen<GradientButton>().First(b => b.Text == "Photo library").IsEnabled);
         Assert.False(app.OnScreen<GradientButton>().First(b => b.Text == "Take photo").IsEnabled);
     });
@@ -107,8 +101,7 @@ public class LevelTests(Host host)
         app.Resolve<IMapService>().AddLink(a, upstairs);
 
         app.Press("Levels");
-        var list = app.OnScreen<LevelListPopup>().Single();
-        app.Tap("edit.png", ((ViewCell)list.FindByName<ListView>("floorsList").TemplatedItems[0]).View);
+        app.EditLevel(0);
         app.Press("Delete");
 
         Assert.NotEmpty(app.OnScreen<LevelListPopup>());
@@ -118,8 +111,7 @@ public class LevelTests(Host host)
         Assert.Equal("First", app.Resolve<IMapService>().ActiveLevel.Name);
         Assert.Equal(new[] { "S010" }, app.Markers.Select(m => m.ScanData.Name));
 
-        list = app.OnScreen<LevelListPopup>().Single();
-        app.Tap("edit.png", ((ViewCell)list.FindByName<ListView>("floorsList").TemplatedItems[0]).View);
+        app.EditLevel(0);
         app.Press("Delete");
         Assert.Equal("You cannot delete the last level in project.", app.Alerts.Last().Message);
         Assert.Single(repository.GetLevels(project.Id.Value));
