@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -32,11 +33,15 @@ namespace Syvaza
         }
 
         /// <summary>
-        /// Stores the value and notifies for the calling property, also when the same instance is
-        /// assigned again after its items changed.
+        /// Stores the value and notifies for the calling property; an equal value changes nothing.
         /// </summary>
         protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return;
+            }
+
             field = value;
             OnPropertyChanged(propertyName);
         }
