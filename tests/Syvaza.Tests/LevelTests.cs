@@ -120,8 +120,8 @@ public class LevelTests(Host host)
     [Fact]
     public void Edit_project_checks_the_fields_and_saves_back_to_the_floor_page() => host.Run(app =>
     {
-        var other = app.Seed("Annex");
-        var project = app.OpenProject("Ground");
+        app.Seed("Annex");
+        app.OpenProject("Ground");
         var row = app.Resolve<IRepository>().GetProjects().Single(p => p.Name == "Hall");
 
         app.Tap("settings.png");
