@@ -149,7 +149,8 @@ public static class HeadlessPlatform
     {
         Ui.IsClosed = false;
         var hooked = new HashSet<NavigationPage>();
-        app.DescendantAdded += (_, e) => Render(e.Element, hooked);
+        // Raised for every element of an added subtree, so each is rendered on its own.
+        app.DescendantAdded += (_, e) => RenderElement(e.Element, hooked);
         app.PropertyChanging += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) app.MainPage?.SendDisappearing(); };
         app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) { Render(app.MainPage, hooked); app.MainPage.SendAppearing(); } };
         app.SendStart();
@@ -161,15 +162,20 @@ public static class HeadlessPlatform
     {
         foreach (var e in new[] { root }.Concat(root.Descendants()))
         {
-            if (e is VisualElement v) v.IsPlatformEnabled = true;
-            if (e is Page page && e is not NavigationPage) page.Layout(Screen);
-            if (e is Syvaza.UI.Components.CustomImage image) Renderers.Attach(image);
-            if (e is NavigationPage np && hooked.Add(np))
-            {
-                np.Pushed += (_, a) => { np.Navigation.NavigationStack[^2].SendDisappearing(); a.Page.SendAppearing(); };
-                np.Popped += (_, a) => { a.Page.SendDisappearing(); np.CurrentPage.SendAppearing(); };
-                np.PoppedToRoot += (_, a) => { foreach (var p in ((PoppedToRootEventArgs)a).PoppedPages) p.SendDisappearing(); np.CurrentPage.SendAppearing(); };
-            }
+            RenderElement(e, hooked);
+        }
+    }
+
+    static void RenderElement(Element e, HashSet<NavigationPage> hooked)
+    {
+        if (e is VisualElement v) v.IsPlatformEnabled = true;
+        if (e is Page page && e is not NavigationPage) page.Layout(Screen);
+        if (e is Syvaza.UI.Components.CustomImage image) Renderers.Attach(image);
+        if (e is NavigationPage np && hooked.Add(np))
+        {
+            np.Pushed += (_, a) => { np.Navigation.NavigationStack[^2].SendDisappearing(); a.Page.SendAppearing(); };
+            np.Popped += (_, a) => { a.Page.SendDisappearing(); np.CurrentPage.SendAppearing(); };
+            np.PoppedToRoot += (_, a) => { foreach (var p in ((PoppedToRootEventArgs)a).PoppedPages) p.SendDisappearing(); np.CurrentPage.SendAppearing(); };
         }
     }
 }
