@@ -121,8 +121,7 @@ public class LevelTests(Host host)
     public void Edit_project_checks_the_fields_and_saves_back_to_the_floor_page() => host.Run(app =>
     {
         app.Seed("Annex");
-        app.OpenProject("Ground");
-        var row = app.Resolve<IRepository>().GetProjects().Single(p => p.Name == "Hall");
+        var project = app.OpenProject("Ground");
 
         app.Tap("settings.png");
         Assert.IsType<EditProjectPage>(app.Page);
@@ -142,7 +141,7 @@ public class LevelTests(Host host)
         app.Type("Scan name prefix", "R");
         app.Press("Save");
         Assert.IsType<FloorPage>(app.Page);
-        Assert.Equal("R", app.Resolve<IRepository>().GetProject(row.Id.Value).Prefix);
+        Assert.Equal("R", app.Resolve<IRepository>().GetProject(project.Id.Value).Prefix);
         Assert.Equal("R001", app.Place("Add scan", 100, 100).Name);
     });
 }
