@@ -25,6 +25,10 @@ public class LevelTests(Host host)
         app.Drain();
         Assert.Equal("First", app.Resolve<IMapService>().ActiveLevel.Name);
         Assert.Empty(app.OnScreen<LevelListPopup>());
+        // A cleared selection changes nothing.
+        list.SelectedItem = null;
+        app.Drain();
+        Assert.Equal("First", app.Resolve<IMapService>().ActiveLevel.Name);
 
         app.Press("Levels");
         app.Press("Close");

@@ -40,10 +40,10 @@ namespace Syvaza.Services
         private void OnLevelListUpdated(object ob, object args)
         {
             var list = args as List<Level>;
-            // If the active floor was deleted, it falls back to the first remaining floor. This
-            // assumes the list is non-empty and really a List<Level>.
+            // If the active floor was deleted, it falls back to the first remaining floor, or to
+            // none when no floor is left. This assumes the list is really a List<Level>.
             if(ActiveLevel != null && !list.Any(l => l.Id.Equals(ActiveLevel.Id)))
-                SetActiveLevel(list[0].Id);
+                SetActiveLevel(list.FirstOrDefault()?.Id);
 
             // Reloads the active floor even when it still exists, so its edited data and lists are
             // refreshed.

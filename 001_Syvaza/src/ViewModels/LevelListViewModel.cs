@@ -95,10 +95,11 @@ namespace Syvaza.ViewModels
         /// </summary>
         public void ItemSelected(SelectedItemChangedEventArgs args)
         {
+            // A cleared selection (no LevelListItem) is ignored.
+            if (!(args.SelectedItem is LevelListItem item))
+                return;
             this.navigationService.Popup = null;
-            // Throws if the selected item is not a LevelListItem, for example when the selection
-            // is cleared to null.
-            this.mapService.SetActiveLevel((args.SelectedItem as LevelListItem).Level.Id);
+            this.mapService.SetActiveLevel(item.Level.Id);
         }
 
         public void Edit(LevelListItem item)
