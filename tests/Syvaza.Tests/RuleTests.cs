@@ -3,6 +3,7 @@ using Syvaza.Data;
 using Syvaza.Headless;
 using Syvaza.SaveFile;
 using Syvaza.Services;
+using Syvaza.UI;
 using Syvaza.UI.Components;
 using Syvaza.UI.Validation;
 using Xamarin.Forms;
@@ -134,6 +135,37 @@ public class RuleTests(Host host)
 
         projectService.DeleteLevel(levels[1].Id.Value);
         Assert.Equal("Ground", mapService.ActiveLevel.Name);
+
+        projectService.DeleteLevel(levels[0].Id.Value);
+        Assert.Null(mapService.ActiveLevel);
+    });
+
+    [Fact]
+    public void The_progress_overlay_hides_from_a_page_whose_content_is_no_layout() => host.Run(app =>
+    {
+        app.Start();
+        app.App.MainPage.Navigation.PushAsync(new ContentPage { Content = new ScrollView() });
+        app.Drain();
+        var navigation = app.Resolve<INavigationService>();
+
+        navigation.ShowProgressDialog();
+        navigation.HideProgressDialog();
+        app.Back();
+        navigation.ShowProgressDialog();
+        Assert.Single(app.OnScreen<ActivityIndicator>());
+        navigation.HideProgressDialog();
+        Assert.Empty(app.OnScreen<ActivityIndicator>());
+    });
+
+    [Fact]
+    public void A_highlight_set_before_its_view_is_attached_applies_once_the_view_has_a_context() => host.Run(app =>
+    {
+        app.Start();
+        var frame = new Frame { Style = (Style)app.App.Resources["cellFrame"] };
+        frame.Behaviors.Add(new HighlightBehavior { IsHighlighted = true });
+
+        frame.BindingContext = new object();
+        Assert.Same(app.App.Resources["cellFrameHighlighted"], frame.Style);
     });
 
     [Fact]

@@ -158,20 +158,21 @@ namespace Syvaza.Services
 			else if(mainViewGrid is AbsoluteLayout absoluteLayout)
             {
 				absoluteLayout.Children.Add(activityIndicatorLayout);
-				// The overlay has no measured size yet when added, so these bounds are not taken
-				// from the page.
-				AbsoluteLayout.SetLayoutBounds(activityIndicatorLayout, new Rectangle(0, 0, activityIndicatorLayout.Width, activityIndicatorLayout.Height));
+				// The overlay has no measured size yet when added, so it is sized in proportion
+				// to the layout: the whole of it.
+				AbsoluteLayout.SetLayoutBounds(activityIndicatorLayout, new Rectangle(0, 0, 1, 1));
+				AbsoluteLayout.SetLayoutFlags(activityIndicatorLayout, AbsoluteLayoutFlags.All);
             }
         }
 
         public void HideProgressDialog()
         {
-            // Removal assumes the current page is the one the overlay was added to, and that its
-            // content is a Layout<View>.
+            // Removal assumes the current page is the one the overlay was added to; content that
+            // is not a Layout<View> never got the overlay.
             if (activityIndicatorLayout == null)
                 return;
 
-			((CurrentPage as ContentPage).Content as Layout<View>).Children.Remove(activityIndicatorLayout);
+			((CurrentPage as ContentPage).Content as Layout<View>)?.Children.Remove(activityIndicatorLayout);
             activityIndicatorLayout = null;
         }
 

@@ -51,6 +51,10 @@ namespace Syvaza.UI
         /// </summary>
         private void UpdateStyles()
         {
+            // Before the behavior is attached there is no view to restyle yet.
+            if (_view == null)
+                return;
+
             Style currentStyle = _view.Style;
 
             foreach (var kvp in Application.Current.Resources)
