@@ -63,10 +63,11 @@ namespace Syvaza.SaveFile
             arr.Add(await csvTask2);
 
             resultPath = await Task.Run(() => DependencyService.Get<IFileService>().ZipFile(arr));
-            // The handler runs once here after zipping, and it is also handed on to Show.
+            // The handler runs once here after zipping, before the share sheet opens; Show gets
+            // none, so it cannot run again.
             completionHandler();
 
-            await Show(completionHandler);
+            await Show(null);
         }
 
         (SKBitmap, SKCanvas) GetBitmap(string path)
@@ -201,7 +202,9 @@ namespace Syvaza.SaveFile
                         var endPoint = new Point(end.X, end.Y - y / 2);
                         double distance = Math.Sqrt(Math.Pow(startPoint.X - endPoint.X, 2) + Math.Pow(startPoint.Y - endPoint.Y, 2));
                         // Each end is trimmed by 0.6 of the icon height. Two points at the same
-                        // place give a distance of 0 and make coef infinite.
+                        // place have no line between them.
+                        if (distance == 0)
+                            continue;
                         double coef = y2 * 0.6 / distance;
                         var p1 = new Point(((endPoint.X - startPoint.X) * coef) + startPoint.X, ((endPoint.Y - startPoint.Y) * coef) + startPoint.Y);
                         var p2 = new Point(((startPoint.X - endPoint.X) * coef) + endPoint.X, ((startPoint.Y - endPoint.Y) * coef) + endPoint.Y);

@@ -412,11 +412,10 @@ namespace Syvaza.ViewModels
         {
             if (this.navigationService.Popup != null)
             {
-                // Closing the rename popup returns to EditScan mode even when the point is a
-                // target.
+                // Closing the rename popup returns to the edit mode of the point's type.
                 if (this.navigationService.Popup is EditScanPopup)
                 {
-                    this.mapService.SetMapMode(MapMode.EditScan);
+                    this.mapService.SetMapMode(this.SelectedScan.IsScan ? MapMode.EditScan : MapMode.EditTarget);
                 }
 
                 this.navigationService.Popup = null;
@@ -474,6 +473,7 @@ namespace Syvaza.ViewModels
                 catch (Exception)
                 {
                     this.navigationService.HideProgressDialog();
+                    await this.navigationService.DisplayAlert("Error", "Unexpected Error", "OK");
                 }
 
                 await Task.Yield();
