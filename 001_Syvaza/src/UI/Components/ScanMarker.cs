@@ -59,7 +59,7 @@ namespace Syvaza.UI.Components
         private Label lbl;
         private Label lblNumber;
         private Image btn;
-        private bool isShowingNames;
+        private bool isShowingNames = true;
         private bool isLabelShowing;
         private bool isSelected;
         private Scan scanData;
@@ -177,10 +177,10 @@ namespace Syvaza.UI.Components
             lbl.IsVisible = isLabelShowing;
             lbl.Text = withoutDigits;
             // Opacity keeps each label's layout space while it is hidden.
-            lbl.Opacity = IsShowingNames ? 0 : 1;
+            lbl.Opacity = IsShowingNames ? 1 : 0;
             lblNumber.IsVisible = isLabelShowing;
             lblNumber.Text = digits;
-            lblNumber.Opacity = IsShowingNames ? 0 : 1;
+            lblNumber.Opacity = IsShowingNames ? 1 : 0;
         }
 
         public void OnPanUpdated(object sender, PanUpdatedEventArgs e)

@@ -16,6 +16,7 @@ namespace Syvaza.UI.Components
     {
         public SelectColorPopup()
         {
+            InitializeComponent();
         }
     }
 }
