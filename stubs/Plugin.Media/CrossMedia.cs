@@ -64,7 +64,7 @@ namespace Plugin.Media.Abstractions
         public int? MaxWidthHeight { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path)
         {
@@ -76,6 +76,11 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return File.OpenRead(Path);
+        }
+
+        /// <summary>Holds nothing open: each stream it hands out is closed by its caller.</summary>
+        public void Dispose()
+        {
         }
     }
 }

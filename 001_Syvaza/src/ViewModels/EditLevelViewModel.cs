@@ -425,6 +425,8 @@ namespace Syvaza.ViewModels
                 var inputStream = res.GetStream();
                 var outputStream = new System.IO.MemoryStream();
                 inputStream.CopyTo(outputStream);
+                inputStream.Dispose();
+                res.Dispose();
                 var fileName = DependencyService.Get<IFileService>().Save(outputStream);
                 Level.Image = fileName;
                 navigationService.HideProgressDialog();
@@ -457,6 +459,8 @@ namespace Syvaza.ViewModels
                 var inputStream = res.GetStream();
                 var outputStream = new System.IO.MemoryStream();
                 inputStream.CopyTo(outputStream);
+                inputStream.Dispose();
+                res.Dispose();
                 var fileName = DependencyService.Get<IFileService>().Save(outputStream);
                 Level.Image = fileName;
                 navigationService.HideProgressDialog();
