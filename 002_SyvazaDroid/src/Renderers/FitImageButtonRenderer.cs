@@ -29,12 +29,13 @@ namespace Syvaza.Droid.Renderers
         private ImageButton ImageButton { get; set; }
 
         /// <summary>
-        /// A new native button is built on every element change, including when the element is
-        /// detached.
+        /// A new native button is built for every new element; a detach builds nothing.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<FitImageButton> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null)
+                return;
             ImageButton = new ImageButton(Context);
             // Lets the view resize its bounds to match the image's aspect ratio.
             ImageButton.SetAdjustViewBounds(true);

@@ -9,10 +9,9 @@ namespace Syvaza.Droid.SaveFile
     {
         public string DeviceName()
         {
-            // DefaultAdapter is null on devices without Bluetooth, which makes the next line
-            // throw.
+            // DefaultAdapter is null on devices without Bluetooth; they have no name to give.
             BluetoothAdapter myDevice = BluetoothAdapter.DefaultAdapter;
-            string name = myDevice.Name;
+            string name = myDevice?.Name;
             return name;
         }
     }

@@ -7,6 +7,7 @@ using Android.Graphics;
 using Android.Hardware.Usb;
 using Android.Net;
 using Android.OS;
+using AndroidX.Core.Content;
 using Java.IO;
 using Syvaza;
 using Syvaza.Droid.SaveFile;
@@ -50,20 +51,21 @@ namespace Syvaza.Droid.SaveFile
             switch (ext)
             {
                 case "pdf":
-                    mimeT = "image/png";
+                    mimeT = "application/pdf";
                     break;
                 case "jpg":
                     mimeT = "image/jpg";
                     break;
                 default:
-                    mimeT = "application/octetstream";
+                    mimeT = "application/octet-stream";
                     break;
             }
 
             var sharingIntent1 = new Intent(Intent.ActionSend);
             sharingIntent1.SetType(mimeT);
-            // A raw file URI; the read grant below only covers content URIs.
-            sharingIntent1.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + filePath));
+            // A content URI from the app's file provider (see the manifest); the read grant below
+            // lets the chosen app open it.
+            sharingIntent1.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(_context, _context.PackageName + ".fileprovider", new Java.IO.File(filePath)));
             sharingIntent1.PutExtra(Intent.ExtraText, string.Empty);
             sharingIntent1.PutExtra(Intent.ExtraSubject, message ?? string.Empty);
             sharingIntent1.AddFlags(ActivityFlags.GrantReadUriPermission);
