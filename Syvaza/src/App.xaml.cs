@@ -53,7 +53,7 @@ namespace Syvaza
                   "ios=<ios-app-secret>",
                   typeof(Analytics), typeof(Crashes));
             
-            Container.Resolve<INavigationService>().SetMainPage("MainPage", null, true);
+            Container.Resolve<INavigationService>().SetMainPage(NavigationId.MainPageId, null, true);
         }
 
         public App(IModule[] platformModules)

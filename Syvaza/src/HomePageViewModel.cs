@@ -104,18 +104,18 @@ namespace Syvaza
             }
 
             projectService.Init(project);
-            navigationService.SetMainPage("FloorPageId", null, true);
+            navigationService.SetMainPage(NavigationId.FloorPageId, null, true);
         }
 
         private void AddProject()
         {
-            App.Instance.Container.Resolve<INavigationService>().Push("NewProjectPage", null);
+            App.Instance.Container.Resolve<INavigationService>().Push(NavigationId.NewProjectId, null);
         }
 
         private void ArrowClicked(object p)
         {
 
-            App.Instance.Container.Resolve<INavigationService>().SetMainPage("FloorPageId", null, true);
+            App.Instance.Container.Resolve<INavigationService>().SetMainPage(NavigationId.FloorPageId, null, true);
         }
 
         public override void OnAppearing()

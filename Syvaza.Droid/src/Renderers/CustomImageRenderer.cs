@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Views;
 using Syvaza.Droid;
 using Syvaza.Droid.Renderers;
+using Syvaza.Services;
 using Syvaza.UI.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -29,7 +30,7 @@ namespace Syvaza.Droid.Renderers
         {
 
             // because this is native android code, we have to change px to dp
-            MessagingCenter.Send<object, object>(this, "ImageClicked", new Point((int)LayoutUtils.ToDp(e.GetX()), (int)LayoutUtils.ToDp(e.GetY())));
+            MessagingCenter.Send<object, object>(this, MessageId.ImageClicked, new Point((int)LayoutUtils.ToDp(e.GetX()), (int)LayoutUtils.ToDp(e.GetY())));
             return base.OnTouchEvent(e);
         }
 

@@ -44,8 +44,8 @@ namespace Syvaza.SaveFile
             foreach (var level in repository.GetLevels(p.Id.Value))
             {
                 mapTasks.Add(Task.Run(() => CreateMap2Async(level)));
-                scans.AddRange(repository.GetScans(level.Id.Value, "Scan"));
-                targets.AddRange(repository.GetScans(level.Id.Value, "Target"));
+                scans.AddRange(repository.GetScans(level.Id.Value, Scan.ScanTypeId));
+                targets.AddRange(repository.GetScans(level.Id.Value, Scan.TargetTypeId));
             }
             // arr.Count is always 0 here, because arr is filled only after these tasks finish.
             var csvTask1 = Task.Run(() => DependencyService.Get<IFileService>().CreateCSV(arr.Count, GetInfo(scans, true), "Scans"));

@@ -26,10 +26,8 @@ namespace Syvaza.Services
         {
             this.repository = repository;
 
-            // The message name is spelled exactly as ProjectService sends it; changing one side
-            // alone breaks the subscription.
-            MessagingCenter.Subscribe<object, object>(this, "LavelListChanged", OnLevelListUpdated);
-            MessagingCenter.Subscribe<object, object>(this, "LevelUpdated", OnLevelUpdated);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.LevelListChanged, OnLevelListUpdated);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.LevelUpdated, OnLevelUpdated);
         }
 
         void OnLevelUpdated(object ob, object args)
@@ -64,7 +62,7 @@ namespace Syvaza.Services
 
             ActiveLevel = id.HasValue ? repository.GetLevel(id.Value) : null;
 
-            MessagingCenter.Send<object, object>(this, "ActiveFloorChanged", ActiveLevel);
+            MessagingCenter.Send<object, object>(this, MessageId.ActiveLevelChanged, ActiveLevel);
             SendLinkAndScanListChanged();
             SendLinkAndScanListChanged();
         }
@@ -104,14 +102,14 @@ namespace Syvaza.Services
             }
 
             CurrentMode = mode;
-            MessagingCenter.Send<object, object>(this, "MapModeChanged", mode);
+            MessagingCenter.Send<object, object>(this, MessageId.MapModeChanged, mode);
         }
 
         public List<Link> GetLinkList()
         {
             // Links are collected only through scans of type "Scan". A link between two scans is
             // found from both ends, so duplicates are removed by Id.
-            var scans = GetScanList("Scan");
+            var scans = GetScanList(Scan.ScanTypeId);
             var result = new List<Link>();
             foreach (var scan in scans)
             {
@@ -157,10 +155,10 @@ namespace Syvaza.Services
             // Links are refreshed before scans, so LinkListChanged handlers still see the previous
             // ScanList.
             LinkList = GetLinkList();
-            MessagingCenter.Send<object, object>(this, "LinkListChanged", LinkList);
+            MessagingCenter.Send<object, object>(this, MessageId.LinkListChanged, LinkList);
 
             ScanList = GetScanList();
-            MessagingCenter.Send<object, object>(this, "ScanListChanged", ScanList);
+            MessagingCenter.Send<object, object>(this, MessageId.ScanListChanged, ScanList);
         }
     }
 }

@@ -46,25 +46,25 @@ namespace Syvaza.Services
         {
             switch (id)
             {
-                case "MainPage":
+                case NavigationId.MainPageId:
                     return ResolveView<HomePage, HomePageViewModel>(parameter);
-                case "NewProjectPage":
+                case NavigationId.NewProjectId:
                     return ResolveView<Syvaza.UI.Pages.NewProjectPage, Syvaza.ViewModels.NewProjectPageViewModel>(parameter);
-                case "EditProjectPage":
+                case NavigationId.EditProjectId:
                     return ResolveView<Syvaza.UI.Pages.EditProjectPage, Syvaza.ViewModels.EditProjectPageViewModel>(parameter);
-                case "EditLevelPage":
+                case NavigationId.EditLevelPageId:
                     // Resolving object gives the page no view model; the BaseViewModel check makes
                     // Init a no-op.
                     return ResolveView<Syvaza.UI.Pages.EditLevelPage, object>(parameter);
-                case "EditLevelView":
+                case NavigationId.EditLevelViewId:
                     return ResolveView<Syvaza.UI.Pages.EditLevelView, EditLevelViewModel>(parameter);
-                case "EditLevelPopup":
+                case NavigationId.EditLevelPopupId:
                     return ResolveView<Syvaza.UI.Popup.EditLevelPopup, object>(parameter);
-                case "FloorPageId":
+                case NavigationId.FloorPageId:
                     return ResolveView<Syvaza.UI.Pages.FloorPage, Syvaza.ViewModels.FloorPageViewModel>(parameter);
-                case "LevelListView":
+                case NavigationId.LevelListViewId:
                     return ResolveView<Syvaza.UI.Components.LevelListPopup, Syvaza.ViewModels.LevelListViewModel>(parameter);
-                case "EditScanPopup":
+                case NavigationId.EditScanPopup:
                     return ResolveView<Syvaza.UI.Components.EditScanPopup, EditScanPopupViewModel>(parameter);
             }
 
@@ -185,7 +185,7 @@ namespace Syvaza.Services
                 popup = value;
                 // Setting the property always sends PopupChanged, even when the value is the same
                 // or null.
-                MessagingCenter.Send<object, object>(this, "PopupChanged", value);
+                MessagingCenter.Send<object, object>(this, MessageId.PopupChanged, value);
             }
         }
     }

@@ -40,7 +40,7 @@ namespace Syvaza.Services
 
             // Sends the refreshed level list so MapService can move off a deleted active floor; a
             // project must be loaded.
-            MessagingCenter.Send<object, object>(this, "LavelListChanged", repository.GetLevels(ProjectId.Value));
+            MessagingCenter.Send<object, object>(this, MessageId.LevelListChanged, repository.GetLevels(ProjectId.Value));
         }
 
         public void SaveLevel(Level item)
@@ -49,7 +49,7 @@ namespace Syvaza.Services
             item.Image = item.Image ?? "$defaultBackground$";
             repository.SaveLevel(item);
 
-            MessagingCenter.Send<object, object>(this, "LevelUpdated", item);
+            MessagingCenter.Send<object, object>(this, MessageId.LevelUpdated, item);
         }
 
         private List<Scan> GetAllScans(string type)
@@ -70,7 +70,7 @@ namespace Syvaza.Services
         /// </summary>
         public string CreateScanName()
         {
-            var scanList = GetAllScans("Scan");
+            var scanList = GetAllScans(Scan.ScanTypeId);
             var num = int.Parse(Project.Start);
             var len = Project.Start.ToString().Length;
             string name;
@@ -99,7 +99,7 @@ namespace Syvaza.Services
 		/// </summary>
 		public string CreateTargetName()
 		{
-            var scanList = GetAllScans("Target");
+            var scanList = GetAllScans(Scan.TargetTypeId);
             var num = int.Parse(Project.TargetStart);
             var len = Project.TargetStart.ToString().Length;
             string name;

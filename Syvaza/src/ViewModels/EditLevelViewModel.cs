@@ -508,7 +508,7 @@ namespace Syvaza.ViewModels
             projectService.SaveLevel(Level);
             if (FirstLevelMode)
             {
-                navigationService.SetMainPage("FloorPageId", null, true);
+                navigationService.SetMainPage(NavigationId.FloorPageId, null, true);
             }
             else
             {
@@ -521,7 +521,7 @@ namespace Syvaza.ViewModels
                 }
                 else
                 {
-                    navigationService.Popup = navigationService.ResolveView("LevelListView", null);
+                    navigationService.Popup = navigationService.ResolveView(NavigationId.LevelListViewId, null);
                 }
             }
         }
@@ -555,7 +555,7 @@ namespace Syvaza.ViewModels
             }
 
             projectService.DeleteLevel(Level.Id.Value);
-            navigationService.Popup = navigationService.ResolveView("LevelListView", null);
+            navigationService.Popup = navigationService.ResolveView(NavigationId.LevelListViewId, null);
         }
     }
 }

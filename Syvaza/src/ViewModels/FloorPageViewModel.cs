@@ -177,11 +177,11 @@ namespace Syvaza.ViewModels
 
             // State changes from the map and navigation services arrive through these messages;
             // nothing here unsubscribes.
-            MessagingCenter.Subscribe<object, object>(this, "PopupChanged", this.OnUpdatePopup);
-            MessagingCenter.Subscribe<object, object>(this, "MapModeChanged", this.OnMapModeChanged1);
-            MessagingCenter.Subscribe<object, object>(this, "ScanListChanged", this.OnScanListChanged1);
-            MessagingCenter.Subscribe<object, object>(this, "ActiveFloorChanged", (p, e) => this.OnUpdateImagePath());
-            MessagingCenter.Subscribe<object, object>(this, "LinkListChanged", (p, e) => this.OnUpdateLinkList(p, e));
+            MessagingCenter.Subscribe<object, object>(this, MessageId.PopupChanged, this.OnUpdatePopup);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.MapModeChanged, this.OnMapModeChanged1);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.ScanListChanged, this.OnScanListChanged1);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.ActiveLevelChanged, (p, e) => this.OnUpdateImagePath());
+            MessagingCenter.Subscribe<object, object>(this, MessageId.LinkListChanged, (p, e) => this.OnUpdateLinkList(p, e));
 
             this.OnUpdateImagePath();
             this.UpdateScanList();
@@ -244,14 +244,14 @@ namespace Syvaza.ViewModels
             {
                 this.SelectedScan = scan;
                 // Selecting null returns to Default; otherwise the mode follows the point type.
-                this.mapService.SetMapMode(this.SelectedScan == null ? MapMode.Default : this.SelectedScan.Type == "Scan" ? MapMode.EditScan : MapMode.EditTarget);
+                this.mapService.SetMapMode(this.SelectedScan == null ? MapMode.Default : this.SelectedScan.Type == Scan.ScanTypeId ? MapMode.EditScan : MapMode.EditTarget);
                 this.UpdateLinkList();
                 return;
             }
 
             // Only points of type "Scan" can be link ends; taps on targets in Link mode are
             // ignored.
-            if (this.CurrentMode == MapMode.Link && scan != null && scan.Type == "Scan")
+            if (this.CurrentMode == MapMode.Link && scan != null && scan.Type == Scan.ScanTypeId)
             {
                 this.mapService.AddLink(this.SelectedScan, scan);
                 this.mapService.SetMapMode(MapMode.EditScan);
@@ -281,7 +281,7 @@ namespace Syvaza.ViewModels
         public void EditScanNameCommandExecute()
         {
             mapService.SetMapMode(MapMode.EditScanName);
-            this.navigationService.Popup = this.navigationService.ResolveView("EditScanPopup", this.SelectedScan);
+            this.navigationService.Popup = this.navigationService.ResolveView(NavigationId.EditScanPopup, this.SelectedScan);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Syvaza.ViewModels
                                              X = (int)p.X,
                                              Y = (int)p.Y,
                                              Name = this.projectService.CreateScanName(),
-                                             Type = "Scan"
+                                             Type = Scan.ScanTypeId
                                          });
                 // Leaves Add mode after one point, so each placement needs the mode chosen again.
                 this.mapService.SetMapMode(MapMode.Default);
@@ -309,7 +309,7 @@ namespace Syvaza.ViewModels
                                              X = (int)p.X,
                                              Y = (int)p.Y,
                                              Name = this.projectService.CreateTargetName(),
-                                             Type = "Target"
+                                             Type = Scan.TargetTypeId
                                          });
                 this.mapService.SetMapMode(MapMode.Default);
             }
@@ -322,7 +322,7 @@ namespace Syvaza.ViewModels
 
         private void EditProjectExecute()
         {
-            this.navigationService.Push("EditProjectPage", this.projectService.GetProject(this.projectService.ProjectId.Value));
+            this.navigationService.Push(NavigationId.EditProjectId, this.projectService.GetProject(this.projectService.ProjectId.Value));
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace Syvaza.ViewModels
         private void UpdateScanList()
         {
             // In Link mode only scans are listed, so targets cannot be picked as link ends.
-            this.ScanList = this.CurrentMode == MapMode.Link ? this.mapService.ScanList.Where(m => m.Type == "Scan").ToList() : this.mapService.ScanList;
+            this.ScanList = this.CurrentMode == MapMode.Link ? this.mapService.ScanList.Where(m => m.Type == Scan.ScanTypeId).ToList() : this.mapService.ScanList;
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Syvaza.ViewModels
         /// </summary>
         public void LevelListExecute()
         {
-            this.navigationService.Popup = this.navigationService.ResolveView("LevelListView", this.mapService.CurrentMode != MapMode.Link);
+            this.navigationService.Popup = this.navigationService.ResolveView(NavigationId.LevelListViewId, this.mapService.CurrentMode != MapMode.Link);
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace Syvaza.ViewModels
 
             if (isPositive)
             {
-                this.navigationService.SetMainPage("MainPage", true);
+                this.navigationService.SetMainPage(NavigationId.MainPageId, true);
                 this.projectService.Init(null);
                 this.mapService.SetActiveLevel(null);
             }

@@ -87,7 +87,7 @@ namespace Syvaza.ViewModels
         public void AddFloor()
         {
             this.projectService.EditingLevel = null;
-            this.navigationService.Popup = this.navigationService.ResolveView("EditLevelPopup", null);
+            this.navigationService.Popup = this.navigationService.ResolveView(NavigationId.EditLevelPopupId, null);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Syvaza.ViewModels
         public void Edit(LevelListItem item)
         {
             this.projectService.EditingLevel = item.Level;
-            this.navigationService.Popup = this.navigationService.ResolveView("EditLevelPopup", null);
+            this.navigationService.Popup = this.navigationService.ResolveView(NavigationId.EditLevelPopupId, null);
         }
     }
 }

@@ -188,7 +188,7 @@ namespace Syvaza.ViewModels
             // The project service must receive the draft before EditLevelPage is pushed, because
             // that page works from the service.
             projectService.Init(Project);            
-            navigationService.Push("EditLevelPage", null);
+            navigationService.Push(NavigationId.EditLevelPageId, null);
         }
 
         /// <summary>

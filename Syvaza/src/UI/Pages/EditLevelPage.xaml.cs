@@ -15,7 +15,7 @@ namespace Syvaza.UI.Pages
             // The template must be built first; root is created there.
             InitializeComponent();
 
-            var view = App.Instance.Container.Resolve<INavigationService>().ResolveView("EditLevelView", App.Instance.Container.Resolve<IProjectService>().Project) as View;
+            var view = App.Instance.Container.Resolve<INavigationService>().ResolveView(NavigationId.EditLevelViewId, App.Instance.Container.Resolve<IProjectService>().Project) as View;
             
             // Row 1 takes the remaining height; row 0 holds the bar. Unlike the popup, this edits
             // the whole project.

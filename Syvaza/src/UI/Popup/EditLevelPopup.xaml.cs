@@ -18,7 +18,7 @@ namespace Syvaza.UI.Popup
             InitializeComponent();
 
             // A failed 'as View' cast yields null, which the grid add then receives.
-            var view = App.Instance.Container.Resolve<INavigationService>().ResolveView("EditLevelView", App.Instance.Container.Resolve<IProjectService>().EditingLevel)
+            var view = App.Instance.Container.Resolve<INavigationService>().ResolveView(NavigationId.EditLevelViewId, App.Instance.Container.Resolve<IProjectService>().EditingLevel)
                 as View;
             
             root.Children.Add(view);
