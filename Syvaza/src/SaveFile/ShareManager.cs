@@ -43,7 +43,7 @@ namespace Syvaza.SaveFile
             var mapTasks = new System.Collections.Generic.List<Task<System.Collections.Generic.List<string>>>();
             foreach (var level in repository.GetLevels(p.Id.Value))
             {
-                mapTasks.Add(Task.Run(() => CreateMap2Async(level)));
+                mapTasks.Add(Task.Run(() => CreateMapAsync(level)));
                 scans.AddRange(repository.GetScans(level.Id.Value, Scan.ScanTypeId));
                 targets.AddRange(repository.GetScans(level.Id.Value, Scan.TargetTypeId));
             }
@@ -125,7 +125,7 @@ namespace Syvaza.SaveFile
         /// Returns three saved paths (scans map, targets map, background), or an empty list when
         /// the level has no image.
         /// </summary>
-        async Task<System.Collections.Generic.List<string>> CreateMap2Async(Level level)
+        async Task<System.Collections.Generic.List<string>> CreateMapAsync(Level level)
         {
             var res = new System.Collections.Generic.List<string>();
             if (level.Image == null)

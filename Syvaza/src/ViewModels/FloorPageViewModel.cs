@@ -178,8 +178,8 @@ namespace Syvaza.ViewModels
             // State changes from the map and navigation services arrive through these messages;
             // nothing here unsubscribes.
             MessagingCenter.Subscribe<object, object>(this, MessageId.PopupChanged, this.OnUpdatePopup);
-            MessagingCenter.Subscribe<object, object>(this, MessageId.MapModeChanged, this.OnMapModeChanged1);
-            MessagingCenter.Subscribe<object, object>(this, MessageId.ScanListChanged, this.OnScanListChanged1);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.MapModeChanged, this.OnMapModeChanged);
+            MessagingCenter.Subscribe<object, object>(this, MessageId.ScanListChanged, this.OnScanListChanged);
             MessagingCenter.Subscribe<object, object>(this, MessageId.ActiveLevelChanged, (p, e) => this.OnUpdateImagePath());
             MessagingCenter.Subscribe<object, object>(this, MessageId.LinkListChanged, (p, e) => this.OnUpdateLinkList(p, e));
 
@@ -370,7 +370,7 @@ namespace Syvaza.ViewModels
         /// Entering Link mode records the selected scan as the link start so it survives a level
         /// change.
         /// </summary>
-        public void OnMapModeChanged1(object sender, object mode)
+        public void OnMapModeChanged(object sender, object mode)
         {
             if ((MapMode)mode == MapMode.Link)
             {
@@ -384,7 +384,7 @@ namespace Syvaza.ViewModels
             this.UpdateScanList();
         }
 
-        public void OnScanListChanged1(object sender, object scanList)
+        public void OnScanListChanged(object sender, object scanList)
         {
             this.UpdateScanList();
         }

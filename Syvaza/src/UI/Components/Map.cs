@@ -104,10 +104,10 @@ namespace Syvaza.UI.Components
             {
                 if (e.PropertyName == CustomImage.ImageSizeProperty.PropertyName)
                 {
-                    OnMapBoundsChanged1();
+                    OnMapBoundsChanged();
                 }
             };
-            SizeChanged += (sender, e) => OnMapBoundsChanged1();
+            SizeChanged += (sender, e) => OnMapBoundsChanged();
 
             this.SetBinding(ImagePathProperty, "ImagePath");
             this.SetBinding(ScanListProperty, "ScanList");
@@ -123,13 +123,13 @@ namespace Syvaza.UI.Components
 
         public void OnAppeared()
         {
-            OnMapBoundsChanged1();
+            OnMapBoundsChanged();
         }
 
         /// <summary>
         /// Places every marker and redraws the links for the map's current bounds.
         /// </summary>
-        public void OnMapBoundsChanged1()
+        public void OnMapBoundsChanged()
         {
             foreach (var marker in markers)
             {
@@ -221,7 +221,7 @@ namespace Syvaza.UI.Components
                 markers.RemoveAt(markers.Count - 1);
             }
 
-            OnMapBoundsChanged1();
+            OnMapBoundsChanged();
         }
 
         /// <summary>

@@ -230,7 +230,7 @@ namespace Syvaza.UI.Components
                 ScanData.X = oldX;
                 ScanData.Y = oldY;
                 // Refreshes the map after the rollback.
-                map.OnMapBoundsChanged1();
+                map.OnMapBoundsChanged();
             }
         }
 
