@@ -48,19 +48,19 @@ namespace Syvaza.SaveFile
                 targets.AddRange(repository.GetScans(level.Id.Value, Scan.TargetTypeId));
             }
             // arr.Count is always 0 here, because arr is filled only after these tasks finish.
-            var csvTask1 = Task.Run(() => DependencyService.Get<IFileService>().CreateCSV(arr.Count, GetInfo(scans, true), "Scans"));
-            var csvTask2 = Task.Run(() => DependencyService.Get<IFileService>().CreateCSV(arr.Count, GetInfo(targets), "Targets"));
+            var scansCsvTask = Task.Run(() => DependencyService.Get<IFileService>().CreateCSV(arr.Count, GetInfo(scans, true), "Scans"));
+            var targetsCsvTask = Task.Run(() => DependencyService.Get<IFileService>().CreateCSV(arr.Count, GetInfo(targets), "Targets"));
 
             // Every map and CSV task must finish before its path is read. Paths go in level order,
             // then Scans, then Targets.
-            await Task.WhenAll(new System.Collections.Generic.List<Task>(mapTasks) { csvTask1, csvTask2 });
+            await Task.WhenAll(new System.Collections.Generic.List<Task>(mapTasks) { scansCsvTask, targetsCsvTask });
 
             foreach (var task in mapTasks)
             {
                 arr.AddRange(await task);
             }
-            arr.Add(await csvTask1);
-            arr.Add(await csvTask2);
+            arr.Add(await scansCsvTask);
+            arr.Add(await targetsCsvTask);
 
             resultPath = await Task.Run(() => DependencyService.Get<IFileService>().ZipFile(arr));
             // The handler runs once here after zipping, before the share sheet opens; Show gets
@@ -98,25 +98,25 @@ namespace Syvaza.SaveFile
                 case SKEncodedOrigin.RightTop:
                     // A quarter turn swaps width and height. For a 400x300 source the target is
                     // 300x400, and the translate moves the rotated image back into view.
-                    var rotated1 = new SKBitmap(bm.Height, bm.Width);
-                    var surface1 = new SKCanvas(rotated1);
-                    surface1.Translate(rotated1.Width, 0);
-                    surface1.RotateDegrees(90);
-                    surface1.DrawBitmap(bm, 0, 0);
+                    var rotated90 = new SKBitmap(bm.Height, bm.Width);
+                    var canvas90 = new SKCanvas(rotated90);
+                    canvas90.Translate(rotated90.Width, 0);
+                    canvas90.RotateDegrees(90);
+                    canvas90.DrawBitmap(bm, 0, 0);
                     // The transform is undone so callers draw markers in upright pixel
                     // coordinates.
-                    surface1.RotateDegrees(-90);
-                    surface1.Translate(-rotated1.Width, 0);
-                    return (rotated1, surface1);
+                    canvas90.RotateDegrees(-90);
+                    canvas90.Translate(-rotated90.Width, 0);
+                    return (rotated90, canvas90);
                 case SKEncodedOrigin.LeftBottom:
-                    var rotated2 = new SKBitmap(bm.Height, bm.Width);
-                    var surface2 = new SKCanvas(rotated2);
-                    surface2.Translate(0, rotated2.Height);
-                    surface2.RotateDegrees(270);
-                    surface2.DrawBitmap(bm, 0, 0);
-                    surface2.RotateDegrees(-270);
-                    surface2.Translate(0, -rotated2.Height);
-                    return (rotated2, surface2);
+                    var rotated270 = new SKBitmap(bm.Height, bm.Width);
+                    var canvas270 = new SKCanvas(rotated270);
+                    canvas270.Translate(0, rotated270.Height);
+                    canvas270.RotateDegrees(270);
+                    canvas270.DrawBitmap(bm, 0, 0);
+                    canvas270.RotateDegrees(-270);
+                    canvas270.Translate(0, -rotated270.Height);
+                    return (rotated270, canvas270);
             }
             return (bm, new SKCanvas(bm));
         }
@@ -136,23 +136,23 @@ namespace Syvaza.SaveFile
             (SKBitmap bitmapScans, SKCanvas canvasScans) = GetBitmap(imageSource);
             (SKBitmap bitmapTargets, SKCanvas canvasTargets) = GetBitmap(imageSource);
 
-            var scanImgResized = GetAssemblyBitmap("Syvaza.scan.png");
+            var icon = GetAssemblyBitmap("Syvaza.scan.png");
             // Marker width is 1/25 of the plan width. On a 2000 px plan that is 80 px, and the
             // height keeps the icon aspect ratio.
-            var x2 = bitmapScans.Width / 25;
-            var y2 = x2 * scanImgResized.Height / scanImgResized.Width;
-            var resizeScan = scanImgResized.Resize(new SKImageInfo(x2, y2, scanImgResized.Info.ColorType, scanImgResized.Info.AlphaType, scanImgResized.Info.ColorSpace), SKFilterQuality.High);
+            var markerWidth = bitmapScans.Width / 25;
+            var scanMarkerHeight = markerWidth * icon.Height / icon.Width;
+            var scanIcon = icon.Resize(new SKImageInfo(markerWidth, scanMarkerHeight, icon.Info.ColorType, icon.Info.AlphaType, icon.Info.ColorSpace), SKFilterQuality.High);
 
-            scanImgResized = GetAssemblyBitmap("Syvaza.scanMulti.png");
-            x2 = bitmapScans.Width / 25;
-            // The multi icon reuses the scan icon height y2, so it is scaled to the same box even
+            icon = GetAssemblyBitmap("Syvaza.scanMulti.png");
+            markerWidth = bitmapScans.Width / 25;
+            // The multi icon reuses the scan icon height, so it is scaled to the same box even
             // if its own aspect differs.
-            var resizeScanMulti = scanImgResized.Resize(new SKImageInfo(x2, y2, scanImgResized.Info.ColorType, scanImgResized.Info.AlphaType, scanImgResized.Info.ColorSpace), SKFilterQuality.High);
+            var scanMultiIcon = icon.Resize(new SKImageInfo(markerWidth, scanMarkerHeight, icon.Info.ColorType, icon.Info.AlphaType, icon.Info.ColorSpace), SKFilterQuality.High);
 
-            scanImgResized = GetAssemblyBitmap("Syvaza.target.png");
-            x2 = bitmapTargets.Width / 25;
-            var y2Target = x2 * scanImgResized.Height / scanImgResized.Width;
-            var resizeTarget = scanImgResized.Resize(new SKImageInfo(x2, y2Target, scanImgResized.Info.ColorType, scanImgResized.Info.AlphaType, scanImgResized.Info.ColorSpace), SKFilterQuality.High);
+            icon = GetAssemblyBitmap("Syvaza.target.png");
+            markerWidth = bitmapTargets.Width / 25;
+            var targetMarkerHeight = markerWidth * icon.Height / icon.Width;
+            var targetIcon = icon.Resize(new SKImageInfo(markerWidth, targetMarkerHeight, icon.Info.ColorType, icon.Info.AlphaType, icon.Info.ColorSpace), SKFilterQuality.High);
 
             var scans = repository.GetScans(level.Id.Value, null);
             foreach (var item in scans)
@@ -160,7 +160,7 @@ namespace Syvaza.SaveFile
                 // Scans are drawn on the scans map and targets on the targets map. Both come from
                 // the same source image.
                 SKCanvas canvas = item.IsScan ? canvasScans : canvasTargets;
-                var y = item.IsScan ? y2 : y2Target;
+                var markerHeight = item.IsScan ? scanMarkerHeight : targetMarkerHeight;
                 using (var textPaint = new SKPaint())
                 {
                     // Text is 1/30 of the plan height, drawn just below the marker point.
@@ -197,15 +197,15 @@ namespace Syvaza.SaveFile
                         }
 
                         // Line ends sit at icon mid-height, because icons are drawn above the
-                        // point at (X - x2/2, Y - y).
-                        var startPoint = new Point(start.X, start.Y - y / 2);
-                        var endPoint = new Point(end.X, end.Y - y / 2);
+                        // point at (X - markerWidth/2, Y - markerHeight).
+                        var startPoint = new Point(start.X, start.Y - markerHeight / 2);
+                        var endPoint = new Point(end.X, end.Y - markerHeight / 2);
                         double distance = Math.Sqrt(Math.Pow(startPoint.X - endPoint.X, 2) + Math.Pow(startPoint.Y - endPoint.Y, 2));
                         // Each end is trimmed by 0.6 of the icon height. Two points at the same
                         // place have no line between them.
                         if (distance == 0)
                             continue;
-                        double coef = y2 * 0.6 / distance;
+                        double coef = scanMarkerHeight * 0.6 / distance;
                         var p1 = new Point(((endPoint.X - startPoint.X) * coef) + startPoint.X, ((endPoint.Y - startPoint.Y) * coef) + startPoint.Y);
                         var p2 = new Point(((startPoint.X - endPoint.X) * coef) + endPoint.X, ((startPoint.Y - endPoint.Y) * coef) + endPoint.Y);
                         var sp1 = new SKPoint((float)(int)p1.X, (float)(int)p1.Y);
@@ -213,12 +213,12 @@ namespace Syvaza.SaveFile
                         canvas.DrawLine(sp1, sp2, new SKPaint() { Style = SKPaintStyle.Fill, Color = new SKColor(171, 93, 158), StrokeWidth = 8, StrokeCap = SKStrokeCap.Round });
                     }
                 }
-                var resize = item.IsScan ? (multi ? resizeScanMulti : resizeScan) : resizeTarget;
-                canvas.DrawBitmap(resize, new SKPoint((float)(item.X - (x2 / 2)), (float)(item.Y - y)));
+                var markerIcon = item.IsScan ? (multi ? scanMultiIcon : scanIcon) : targetIcon;
+                canvas.DrawBitmap(markerIcon, new SKPoint((float)(item.X - (markerWidth / 2)), (float)(item.Y - markerHeight)));
 
             }
 
-            var t1 = Task.Run(async () =>
+            var scansMapTask = Task.Run(async () =>
             {
                 using (var image = SKImage.FromBitmap(bitmapScans))
                 {
@@ -232,7 +232,7 @@ namespace Syvaza.SaveFile
                 }
             }
             );
-            var t2 = Task.Run(async () =>
+            var targetsMapTask = Task.Run(async () =>
             {
                 using (var image = SKImage.FromBitmap(bitmapTargets))
                 {
@@ -243,7 +243,7 @@ namespace Syvaza.SaveFile
                 }
             }
             );
-            var t3 = Task.Run(async () =>
+            var backgroundTask = Task.Run(async () =>
             {
                 // The background is decoded again so that it has no markers on it.
                 using (var image = SKImage.FromBitmap(GetBitmap(imageSource).Item1))
@@ -254,11 +254,11 @@ namespace Syvaza.SaveFile
                 }
             }
             );
-            await Task.WhenAll(t1, t2, t3);
+            await Task.WhenAll(scansMapTask, targetsMapTask, backgroundTask);
 
-            res.Add(await t1);
-            res.Add(await t2);
-            res.Add(await t3);
+            res.Add(await scansMapTask);
+            res.Add(await targetsMapTask);
+            res.Add(await backgroundTask);
             return res;
         }
 

@@ -120,7 +120,7 @@ namespace Syvaza.Services
             // The current page must be a ContentPage. With a Grid, RelativeLayout or
             // AbsoluteLayout as content, the overlay is added; any other content gets no overlay,
             // but the field is still set.
-            View mainViewGrid = (CurrentPage as ContentPage).Content;
+            View mainView = (CurrentPage as ContentPage).Content;
 
             var activityIndicatorView = new ActivityIndicator()
             {
@@ -139,7 +139,7 @@ namespace Syvaza.Services
 			};
 			activityIndicatorLayout.Children.Add(activityIndicatorView);
 
-			if (mainViewGrid is Xamarin.Forms.Grid grid)
+			if (mainView is Xamarin.Forms.Grid grid)
 			{
 				grid.Children.Add(activityIndicatorLayout);
 				// Spans all rows and columns so the overlay covers the whole grid; Max(1, …)
@@ -147,7 +147,7 @@ namespace Syvaza.Services
 				Xamarin.Forms.Grid.SetColumnSpan(activityIndicatorLayout, System.Math.Max(1, grid.ColumnDefinitions.Count));
 				Xamarin.Forms.Grid.SetRowSpan(activityIndicatorLayout, System.Math.Max(1, grid.RowDefinitions.Count));
 			}
-			else if(mainViewGrid is RelativeLayout relativeLayout)
+			else if(mainView is RelativeLayout relativeLayout)
             {
                 relativeLayout.Children.Add(activityIndicatorLayout,
 					Constraint.RelativeToParent((parent) => { return parent.X; }),
@@ -155,7 +155,7 @@ namespace Syvaza.Services
 					Constraint.RelativeToParent((parent) => { return parent.Width; }),
 					Constraint.RelativeToParent((parent) => { return parent.Height; }));
             }
-			else if(mainViewGrid is AbsoluteLayout absoluteLayout)
+			else if(mainView is AbsoluteLayout absoluteLayout)
             {
 				absoluteLayout.Children.Add(activityIndicatorLayout);
 				// The overlay has no measured size yet when added, so it is sized in proportion

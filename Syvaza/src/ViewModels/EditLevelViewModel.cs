@@ -304,7 +304,7 @@ namespace Syvaza.ViewModels
             this.navigationService = navigationService;
             this.mapService = mapService;
             PhotoLibraryCommand = new Command(PickImageAsync);
-            TakePhotoCommand = new Command(PickPhotoAsync);
+            TakePhotoCommand = new Command(TakePhotoAsync);
             DeleteCommand = new Command(DeleteExecute);
             OkCommand = new Command(Save);
             CancelCommand = new Command(Cancel);
@@ -398,7 +398,7 @@ namespace Syvaza.ViewModels
         /// Level.Image keeps the stored name, and the preview uses the full path. A cancelled
         /// capture returns null, and only the progress dialog is hidden.
         /// </summary>
-        internal async void PickPhotoAsync()
+        internal async void TakePhotoAsync()
         {
             if (Plugin.Media.CrossMedia.Current.IsCameraAvailable &&
     Plugin.Media.CrossMedia.Current.IsTakePhotoSupported)

@@ -11,19 +11,19 @@ namespace Syvaza.UI.Validation
     /// </summary>
     public class EqualProjectValidationRule : ValidationRule
     {
-        private IRepository projectService;
+        private IRepository repository;
 
         private readonly int? currentId;
 
-        public EqualProjectValidationRule(IRepository projectService, int? current)
+        public EqualProjectValidationRule(IRepository repository, int? current)
         {
-            this.projectService = projectService;
+            this.repository = repository;
             currentId = current;
         }
 
         public override string IsValid(string input, string proprtyName)
         {
-            var items = projectService.GetProjects();
+            var items = repository.GetProjects();
 
             // The comparison is exact and case-sensitive, so "Site" and "site" both pass.
             return items.Any(l => l.Name == input &&(!currentId.HasValue|| !l.Id.Equals(currentId))) ? "A Project with the same name exists" : null;
