@@ -50,7 +50,7 @@ namespace Syvaza.Droid.Effects
             Android.Graphics.Color color = FrameEffect.GetBackgroundColor(Element).ToAndroid();
 
             // Stays null when the frame is hidden, so both backgrounds below are removed.
-            GradientDrawable _frameRouted = null;
+            GradientDrawable frameDrawable = null;
 
             if (isFrameShowing)
             {
@@ -59,31 +59,31 @@ namespace Syvaza.Droid.Effects
                 {
                     // The fixed gradient runs left to right and ignores the background colour
                     // setting.
-                    _frameRouted = new GradientDrawable(GradientDrawable.Orientation.LeftRight,
+                    frameDrawable = new GradientDrawable(GradientDrawable.Orientation.LeftRight,
                    new int[]{
                         (int)new Android.Graphics.Color(43,146,210),
                         (int)new Android.Graphics.Color(135,30,122)
                    });
-                    _frameRouted.SetShape(ShapeType.Rectangle);
+                    frameDrawable.SetShape(ShapeType.Rectangle);
                     // Eight values, an x and y radius for each corner, all equal; radius is in
                     // pixels, not dp.
-                    _frameRouted.SetCornerRadii(new float[] { radius, radius, radius, radius, radius, radius, radius, radius });
-                    _frameRouted.SetStroke(FrameEffect.GetBorderWidth(Element), FrameEffect.GetBorderColor(Element).ToAndroid());
+                    frameDrawable.SetCornerRadii(new float[] { radius, radius, radius, radius, radius, radius, radius, radius });
+                    frameDrawable.SetStroke(FrameEffect.GetBorderWidth(Element), FrameEffect.GetBorderColor(Element).ToAndroid());
                 }
 
                 else
                 {
-                    _frameRouted = new GradientDrawable();
-                    _frameRouted.SetShape(ShapeType.Rectangle);
-                    _frameRouted.SetColor(color);
-                    _frameRouted.SetCornerRadii(new float[] { radius, radius, radius, radius, radius, radius, radius, radius });
-                    _frameRouted.SetStroke(FrameEffect.GetBorderWidth(Element), FrameEffect.GetBorderColor(Element).ToAndroid());
+                    frameDrawable = new GradientDrawable();
+                    frameDrawable.SetShape(ShapeType.Rectangle);
+                    frameDrawable.SetColor(color);
+                    frameDrawable.SetCornerRadii(new float[] { radius, radius, radius, radius, radius, radius, radius, radius });
+                    frameDrawable.SetStroke(FrameEffect.GetBorderWidth(Element), FrameEffect.GetBorderColor(Element).ToAndroid());
                 }
             }
 
             if (Control != null)
             {
-                Control.Background = _frameRouted;
+                Control.Background = frameDrawable;
                 // Horizontal padding is forced to 10 dp on each side; vertical padding is left as
                 // is.
                 Control.SetPadding(10.ToPx(), Control.PaddingTop, 10.ToPx(), Control.PaddingBottom);
@@ -92,7 +92,7 @@ namespace Syvaza.Droid.Effects
             if (Container != null)
             {
                 // The same drawable instance is shared by the control and the container.
-                Container.Background = _frameRouted;
+                Container.Background = frameDrawable;
             }
         }
     }

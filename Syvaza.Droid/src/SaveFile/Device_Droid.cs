@@ -10,8 +10,8 @@ namespace Syvaza.Droid.SaveFile
         public string DeviceName()
         {
             // DefaultAdapter is null on devices without Bluetooth; they have no name to give.
-            BluetoothAdapter myDevice = BluetoothAdapter.DefaultAdapter;
-            string name = myDevice?.Name;
+            BluetoothAdapter adapter = BluetoothAdapter.DefaultAdapter;
+            string name = adapter?.Name;
             return name;
         }
     }

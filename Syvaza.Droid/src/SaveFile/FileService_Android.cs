@@ -47,36 +47,36 @@ namespace Syvaza.Droid.SaveFile
         {
             // Without a dot, LastIndexOf gives -1 and the whole path is taken as the extension.
             var ext = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
-            string mimeT = string.Empty;
+            string mimeType = string.Empty;
             switch (ext)
             {
                 case "pdf":
-                    mimeT = "application/pdf";
+                    mimeType = "application/pdf";
                     break;
                 case "jpg":
-                    mimeT = "image/jpg";
+                    mimeType = "image/jpg";
                     break;
                 default:
-                    mimeT = "application/octet-stream";
+                    mimeType = "application/octet-stream";
                     break;
             }
 
-            var sharingIntent1 = new Intent(Intent.ActionSend);
-            sharingIntent1.SetType(mimeT);
+            var sharingIntent = new Intent(Intent.ActionSend);
+            sharingIntent.SetType(mimeType);
             // A content URI from the app's file provider (see the manifest); the read grant below
             // lets the chosen app open it.
-            sharingIntent1.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(_context, _context.PackageName + ".fileprovider", new Java.IO.File(filePath)));
-            sharingIntent1.PutExtra(Intent.ExtraText, string.Empty);
-            sharingIntent1.PutExtra(Intent.ExtraSubject, message ?? string.Empty);
-            sharingIntent1.AddFlags(ActivityFlags.GrantReadUriPermission);
+            sharingIntent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(_context, _context.PackageName + ".fileprovider", new Java.IO.File(filePath)));
+            sharingIntent.PutExtra(Intent.ExtraText, string.Empty);
+            sharingIntent.PutExtra(Intent.ExtraSubject, message ?? string.Empty);
+            sharingIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
             // A chooser lets the user pick the target app every time; empty strings replace a null
             // title or subject.
-            var intem1 = Intent.CreateChooser(sharingIntent1, title ?? string.Empty);
+            var chooserIntent = Intent.CreateChooser(sharingIntent, title ?? string.Empty);
             // SetFlags replaces rather than adds, so only NewTask remains, which is required when
             // starting from an application context.
-            intem1.SetFlags(ActivityFlags.ClearTop);
-            intem1.SetFlags(ActivityFlags.NewTask);
-            _context.StartActivity(intem1);
+            chooserIntent.SetFlags(ActivityFlags.ClearTop);
+            chooserIntent.SetFlags(ActivityFlags.NewTask);
+            _context.StartActivity(chooserIntent);
 
             return Task.FromResult(true);
         }
@@ -128,13 +128,13 @@ namespace Syvaza.Droid.SaveFile
             var localFile = new Java.IO.File(path);
             if (localFile.Exists())
                 localFile.Delete();
-            var bitmapFile = new Java.IO.FileOutputStream(localFile);
-            bitmapFile.Write(stream.ToArray());
+            var outputStream = new Java.IO.FileOutputStream(localFile);
+            outputStream.Write(stream.ToArray());
 
             var p = localFile.Path;
 
-            bitmapFile.Flush();
-            bitmapFile.Close();
+            outputStream.Flush();
+            outputStream.Close();
 
             return path;
         }

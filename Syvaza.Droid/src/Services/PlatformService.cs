@@ -22,27 +22,27 @@ namespace Syvaza.Droid.Services
         /// Each measuring method keeps its own reusable view, so width and height requests never
         /// overwrite each other's text or size.
         /// </summary>
-        TextView _tv1 = new TextView(Application.Context);
-        TextView _tv2 = new TextView(Application.Context);
+        TextView _widthTextView = new TextView(Application.Context);
+        TextView _heightTextView = new TextView(Application.Context);
 
         public double MeasureTextWidth(string text, int fontSize, string fontName = null)
         {
             // TextSize is taken as scaled pixels, so the result follows the user's font scale;
             // fontName is ignored.
-            _tv1.TextSize = fontSize;
-            _tv1.Text = text;
+            _widthTextView.TextSize = fontSize;
+            _widthTextView.Text = text;
             // A zero spec is unspecified on both axes, so the view reports its natural
             // single-layout size.
-            _tv1.Measure(0, 0);
-            return LayoutUtils.ToDp(_tv1.MeasuredWidth);
+            _widthTextView.Measure(0, 0);
+            return LayoutUtils.ToDp(_widthTextView.MeasuredWidth);
         }
 
         public double MeasureTextHeight(string text, int size, string fontName = null)
         {
-            _tv2.TextSize = size;
-            _tv2.Text = text;
-            _tv2.Measure(0, 0);
-            return LayoutUtils.ToDp(_tv2.MeasuredHeight);
+            _heightTextView.TextSize = size;
+            _heightTextView.Text = text;
+            _heightTextView.Measure(0, 0);
+            return LayoutUtils.ToDp(_heightTextView.MeasuredHeight);
         }
 
 
