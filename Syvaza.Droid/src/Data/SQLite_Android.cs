@@ -20,8 +20,7 @@ namespace Syvaza.Droid.Data
         public string GetDatabasePath(string sqliteFilename)
         {
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal); // Documents folder
-            string path = Path.Combine(documentsPath, sqliteFilename);
-            return path;
+            return Path.Combine(documentsPath, sqliteFilename);
         }
     }
 }

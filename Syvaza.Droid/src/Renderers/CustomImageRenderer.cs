@@ -30,7 +30,7 @@ namespace Syvaza.Droid.Renderers
         {
 
             // because this is native android code, we have to change px to dp
-            MessagingCenter.Send<object, object>(this, MessageId.ImageClicked, new Point((int)LayoutUtils.ToDp(e.GetX()), (int)LayoutUtils.ToDp(e.GetY())));
+            MessagingCenter.Send<object, object>(this, MessageId.ImageClicked, new Point(LayoutUtils.ToDp(e.GetX()), LayoutUtils.ToDp(e.GetY())));
             return base.OnTouchEvent(e);
         }
 

@@ -11,8 +11,7 @@ namespace Syvaza.Droid.SaveFile
         {
             // DefaultAdapter is null on devices without Bluetooth; they have no name to give.
             BluetoothAdapter adapter = BluetoothAdapter.DefaultAdapter;
-            string name = adapter?.Name;
-            return name;
+            return adapter?.Name;
         }
     }
 }

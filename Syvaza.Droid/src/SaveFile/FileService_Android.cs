@@ -131,8 +131,6 @@ namespace Syvaza.Droid.SaveFile
             var outputStream = new Java.IO.FileOutputStream(localFile);
             outputStream.Write(stream.ToArray());
 
-            var p = localFile.Path;
-
             outputStream.Flush();
             outputStream.Close();
 

@@ -8,18 +8,16 @@ namespace Syvaza.SaveFile
     {
         public static string Zip(List<string> filesToZip, string destinationZipFullPath)
         {
-            var zipFileName = destinationZipFullPath;
-
             try
             {
                 // An existing archive is deleted first, because Create mode cannot open a file
                 // that is already there.
-                if (System.IO.File.Exists(zipFileName))
+                if (System.IO.File.Exists(destinationZipFullPath))
                 {
-                    System.IO.File.Delete(zipFileName);
+                    System.IO.File.Delete(destinationZipFullPath);
                 }
 
-                using (ZipArchive archive = ZipFile.Open(zipFileName, ZipArchiveMode.Create))
+                using (ZipArchive archive = ZipFile.Open(destinationZipFullPath, ZipArchiveMode.Create))
                 {
                     foreach (string item in filesToZip)
                     {
@@ -32,7 +30,7 @@ namespace Syvaza.SaveFile
                     }
                 }
 
-                return zipFileName;
+                return destinationZipFullPath;
             }
             catch (System.Exception ex)
             {

@@ -1,5 +1,6 @@
 using SkiaSharp;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -36,11 +37,11 @@ namespace Syvaza.SaveFile
             // The share folder is cleared first so that files from an earlier export do not get
             // into this zip.
             fileService.CleanShareRoot();
-            var scans = new System.Collections.Generic.List<Scan>();
-            var targets = new System.Collections.Generic.List<Scan>();
+            var scans = new List<Scan>();
+            var targets = new List<Scan>();
 
-            System.Collections.Generic.List<string> arr = new System.Collections.Generic.List<string>();
-            var mapTasks = new System.Collections.Generic.List<Task<System.Collections.Generic.List<string>>>();
+            List<string> arr = new List<string>();
+            var mapTasks = new List<Task<List<string>>>();
             foreach (var level in repository.GetLevels(p.Id.Value))
             {
                 mapTasks.Add(Task.Run(() => CreateMapAsync(level)));
@@ -53,7 +54,7 @@ namespace Syvaza.SaveFile
 
             // Every map and CSV task must finish before its path is read. Paths go in level order,
             // then Scans, then Targets.
-            await Task.WhenAll(new System.Collections.Generic.List<Task>(mapTasks) { scansCsvTask, targetsCsvTask });
+            await Task.WhenAll(new List<Task>(mapTasks) { scansCsvTask, targetsCsvTask });
 
             foreach (var task in mapTasks)
             {
@@ -125,9 +126,9 @@ namespace Syvaza.SaveFile
         /// Returns three saved paths (scans map, targets map, background), or an empty list when
         /// the level has no image.
         /// </summary>
-        async Task<System.Collections.Generic.List<string>> CreateMapAsync(Level level)
+        async Task<List<string>> CreateMapAsync(Level level)
         {
-            var res = new System.Collections.Generic.List<string>();
+            var res = new List<string>();
             if (level.Image == null)
             {
                 return res;
@@ -170,10 +171,10 @@ namespace Syvaza.SaveFile
                     textPaint.TextAlign = SKTextAlign.Center;
                     if (item.Name!=null)
                     {
-                        canvas.DrawText(item.Name, (float)item.X, (float)item.Y + textPaint.TextSize, textPaint);
+                        canvas.DrawText(item.Name, item.X, item.Y + textPaint.TextSize, textPaint);
                     }
                 }
-                var linkedIds = new System.Collections.Generic.List<int>();
+                var linkedIds = new List<int>();
                 bool multi = false;
                 // linkedIds stops the same link being drawn twice for one item.
                 foreach (var link in repository.GetLinks(item.Id.Value))
@@ -208,13 +209,13 @@ namespace Syvaza.SaveFile
                         double coef = scanMarkerHeight * 0.6 / distance;
                         var p1 = new Point(((endPoint.X - startPoint.X) * coef) + startPoint.X, ((endPoint.Y - startPoint.Y) * coef) + startPoint.Y);
                         var p2 = new Point(((startPoint.X - endPoint.X) * coef) + endPoint.X, ((startPoint.Y - endPoint.Y) * coef) + endPoint.Y);
-                        var sp1 = new SKPoint((float)(int)p1.X, (float)(int)p1.Y);
-                        var sp2 = new SKPoint((float)(int)p2.X, (float)(int)p2.Y);
+                        var sp1 = new SKPoint((int)p1.X, (int)p1.Y);
+                        var sp2 = new SKPoint((int)p2.X, (int)p2.Y);
                         canvas.DrawLine(sp1, sp2, new SKPaint() { Style = SKPaintStyle.Fill, Color = new SKColor(171, 93, 158), StrokeWidth = 8, StrokeCap = SKStrokeCap.Round });
                     }
                 }
                 var markerIcon = item.IsScan ? (multi ? scanMultiIcon : scanIcon) : targetIcon;
-                canvas.DrawBitmap(markerIcon, new SKPoint((float)(item.X - (markerWidth / 2)), (float)(item.Y - markerHeight)));
+                canvas.DrawBitmap(markerIcon, new SKPoint(item.X - (markerWidth / 2), item.Y - markerHeight));
 
             }
 
@@ -270,7 +271,7 @@ namespace Syvaza.SaveFile
             }
         }
 
-        public Scan GetMarkerById(int id, System.Collections.Generic.List<Scan> scans)
+        public Scan GetMarkerById(int id, List<Scan> scans)
         {
             foreach (var item in scans)
             {
@@ -291,7 +292,7 @@ namespace Syvaza.SaveFile
         /// Builds the CSV text. Fields are not quoted, so a name with a comma shifts the columns.
         /// linkedTo lists the names of the opposite link ends, joined by ';'.
         /// </summary>
-        internal string GetInfo(System.Collections.Generic.List<Scan> scans, bool isScan = false)
+        internal string GetInfo(List<Scan> scans, bool isScan = false)
         {
             var csv = new StringBuilder();
             if (isScan)
@@ -307,7 +308,7 @@ namespace Syvaza.SaveFile
                 var level = repository.GetLevel(item.LevelId);
                 // For each link the end that is not this item is looked up. A missing scan gives
                 // an empty name in the list.
-                var links = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(repository.GetLinks(item.Id.Value), ss => repository.GetScan(!object.Equals(item.Id, ss.StartScanId) ? ss.StartScanId : ss.EndScanId))).Select(m => m?.Name).ToList();
+                var links = repository.GetLinks(item.Id.Value).Select(ss => repository.GetScan(!object.Equals(item.Id, ss.StartScanId) ? ss.StartScanId : ss.EndScanId)).Select(m => m?.Name).ToList();
                 var linkedTo = "(" + string.Join(";", links) + ")";
                 if (isScan)
                 {

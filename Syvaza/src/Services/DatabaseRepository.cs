@@ -34,8 +34,7 @@ namespace Syvaza.Services
         /// </summary>
         public T RunFunc<T>(Func<SQLiteAsyncConnection, Task<T>> action)
         {
-            var t = action.Invoke(Database);
-            return t.Result;
+            return action(Database).Result;
         }
 
         public IEnumerable<Project> GetProjects()
@@ -126,8 +125,6 @@ namespace Syvaza.Services
 
         public List<Link> GetLinks(int scanId)
         {
-            // This result is discarded; only the filtered query below is returned.
-            RunFunc(db => db.Table<Link>().ToListAsync());
             return RunFunc(db => db.Table<Link>().Where(s => s.StartScanId == scanId || s.EndScanId == scanId).ToListAsync());
         }
 

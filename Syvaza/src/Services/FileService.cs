@@ -44,8 +44,7 @@ namespace Syvaza.Services
 			// 20240102030405678Syvaza.jpg; two saves in the same millisecond would get the same
 			// name.
 			string fileName = GetFilePath(DateTime.Now.ToString("yyyyMMddHHmmssfff")+"Syvaza.jpg",false);
-			string result = DependencyService.Get<IFileServicePlatform>().Save(stream, fileName);
-			return result;
+			return DependencyService.Get<IFileServicePlatform>().Save(stream, fileName);
         }
 
         public string GetFullPath(string path)

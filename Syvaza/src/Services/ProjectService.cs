@@ -72,7 +72,7 @@ namespace Syvaza.Services
         {
             var scanList = GetAllScans(Scan.ScanTypeId);
             var num = int.Parse(Project.Start);
-            var len = Project.Start.ToString().Length;
+            var len = Project.Start.Length;
             string name;
             do
             {
@@ -101,7 +101,7 @@ namespace Syvaza.Services
 		{
             var scanList = GetAllScans(Scan.TargetTypeId);
             var num = int.Parse(Project.TargetStart);
-            var len = Project.TargetStart.ToString().Length;
+            var len = Project.TargetStart.Length;
             string name;
             do
             {
