@@ -110,8 +110,6 @@ namespace Syvaza
             containerBuilder.RegisterType<object>().AsSelf();
             containerBuilder.RegisterType<EditLevelViewModel>().AsSelf();
             containerBuilder.RegisterType<EditLevelView>().AsSelf();
-            containerBuilder.RegisterType<EditLevelView>().AsSelf();
-            containerBuilder.RegisterType<EditLevelPopup>().AsSelf();
             containerBuilder.RegisterType<EditLevelPopup>().AsSelf();
 
             containerBuilder.RegisterType<LevelListPopup>().AsSelf();

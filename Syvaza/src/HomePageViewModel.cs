@@ -42,7 +42,6 @@ namespace Syvaza
 
                 items = value;
                 OnPropertyChanged(nameof(ItemsSource));
-                OnPropertyChanged(nameof(ItemsSource));
             }
         }
 

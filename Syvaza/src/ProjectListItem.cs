@@ -25,7 +25,6 @@ namespace Syvaza
 
                 project = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Project)));
-                OnPropertyChanged(new PropertyChangedEventArgs("Project"));
             }
         }
 
@@ -41,7 +40,6 @@ namespace Syvaza
 
                 isSelected = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsSelected)));
-                OnPropertyChanged(new PropertyChangedEventArgs("IsSelected"));
             }
         }
 
@@ -57,7 +55,6 @@ namespace Syvaza
 
                 deleteProjectCommand = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(DeleteProjectCommand)));
-                OnPropertyChanged(new PropertyChangedEventArgs("DeleteProjectCommand"));
             }
         }
 

@@ -51,7 +51,6 @@ namespace Syvaza.ViewModels
 
                 level = value;
                 OnPropertyChanged(nameof(Level));
-                OnPropertyChanged(nameof(Level));
             }
         }
 
@@ -66,7 +65,6 @@ namespace Syvaza.ViewModels
                 }
 
                 previewImageName = value;
-                OnPropertyChanged(nameof(PreviewImageName));
                 OnPropertyChanged(nameof(PreviewImageName));
             }
         }
@@ -83,7 +81,6 @@ namespace Syvaza.ViewModels
 
                 firstLevelMode = value;
                 OnPropertyChanged(nameof(FirstLevelMode));
-                OnPropertyChanged(nameof(FirstLevelMode));
             }
         }
 
@@ -98,7 +95,6 @@ namespace Syvaza.ViewModels
                 }
 
                 createMode = value;
-                OnPropertyChanged(nameof(CreateMode));
                 OnPropertyChanged(nameof(CreateMode));
             }
         }
@@ -115,7 +111,6 @@ namespace Syvaza.ViewModels
 
                 nameValidationItem = value;
                 OnPropertyChanged(nameof(NameValidationItem));
-                OnPropertyChanged(nameof(NameValidationItem));
             }
         }
 
@@ -130,7 +125,6 @@ namespace Syvaza.ViewModels
                 }
 
                 title = value;
-                OnPropertyChanged(nameof(Title));
                 OnPropertyChanged(nameof(Title));
             }
         }
@@ -147,7 +141,6 @@ namespace Syvaza.ViewModels
 
                 cancelImage = value;
                 OnPropertyChanged(nameof(CancelImage));
-                OnPropertyChanged(nameof(CancelImage));
             }
         }
 
@@ -162,7 +155,6 @@ namespace Syvaza.ViewModels
                 }
 
                 cancelText = value;
-                OnPropertyChanged(nameof(CancelText));
                 OnPropertyChanged(nameof(CancelText));
             }
         }
@@ -179,7 +171,6 @@ namespace Syvaza.ViewModels
 
                 okText = value;
                 OnPropertyChanged(nameof(OkText));
-                OnPropertyChanged(nameof(OkText));
             }
         }
 
@@ -195,7 +186,6 @@ namespace Syvaza.ViewModels
 
                 isNameSelected = value;
                 OnPropertyChanged(nameof(IsNameSelected));
-                OnPropertyChanged(nameof(IsNameSelected));
             }
         }
 
@@ -210,7 +200,6 @@ namespace Syvaza.ViewModels
                 }
 
                 isChangeBackgroundEnabled = value;
-                OnPropertyChanged(nameof(IsChangeBackgroundEnabled));
                 OnPropertyChanged(nameof(IsChangeBackgroundEnabled));
             }
         }
@@ -228,7 +217,6 @@ namespace Syvaza.ViewModels
 
                 photoLibraryCommand = value;
                 OnPropertyChanged(nameof(PhotoLibraryCommand));
-                OnPropertyChanged(nameof(PhotoLibraryCommand));
             }
         }
         
@@ -245,7 +233,6 @@ namespace Syvaza.ViewModels
 
                 takePhotoCommand = value;
                 OnPropertyChanged(nameof(TakePhotoCommand));
-                OnPropertyChanged(nameof(TakePhotoCommand));
             }
         }
 
@@ -260,7 +247,6 @@ namespace Syvaza.ViewModels
                 }
 
                 deleteCommand = value;
-                OnPropertyChanged(nameof(DeleteCommand));
                 OnPropertyChanged(nameof(DeleteCommand));
             }
         }
@@ -277,7 +263,6 @@ namespace Syvaza.ViewModels
 
                 cancelCommand = value;
                 OnPropertyChanged(nameof(CancelCommand));
-                OnPropertyChanged(nameof(CancelCommand));
             }
         }
 
@@ -292,7 +277,6 @@ namespace Syvaza.ViewModels
                 }
 
                 okCommand = value;
-                OnPropertyChanged(nameof(OkCommand));
                 OnPropertyChanged(nameof(OkCommand));
             }
         }

@@ -38,7 +38,6 @@ namespace Syvaza.ViewModels
 
                 nameValidationItem = value;
                 OnPropertyChanged(nameof(NameValidationItem));
-                OnPropertyChanged(nameof(NameValidationItem));
             }
         }
 
@@ -53,7 +52,6 @@ namespace Syvaza.ViewModels
                 }
 
                 startValidationItem = value;
-                OnPropertyChanged(nameof(StartValidationItem));
                 OnPropertyChanged(nameof(StartValidationItem));
             }
         }
@@ -70,7 +68,6 @@ namespace Syvaza.ViewModels
 
                 prefixValidationItem = value;
                 OnPropertyChanged(nameof(PrefixValidationItem));
-                OnPropertyChanged(nameof(PrefixValidationItem));
             }
         }
 
@@ -85,7 +82,6 @@ namespace Syvaza.ViewModels
                 }
 
                 project = value;
-                OnPropertyChanged(nameof(Project));
                 OnPropertyChanged(nameof(Project));
             }
         }
@@ -105,7 +101,6 @@ namespace Syvaza.ViewModels
 
                 isNameSelected = value;
                 OnPropertyChanged(nameof(IsNameSelected));
-                OnPropertyChanged(nameof(IsNameSelected));
             }
         }
 
@@ -120,7 +115,6 @@ namespace Syvaza.ViewModels
                 }
 
                 isStartSelected = value;
-                OnPropertyChanged(nameof(IsStartSelected));
                 OnPropertyChanged(nameof(IsStartSelected));
 
             }
@@ -137,7 +131,6 @@ namespace Syvaza.ViewModels
                 }
 
                 isPrefixSelected = value;
-                OnPropertyChanged(nameof(IsPrefixSelected));
                 OnPropertyChanged(nameof(IsPrefixSelected));
             }
         }

@@ -34,7 +34,6 @@ namespace Syvaza.ViewModels
 
                 _nameValidationItem = value;
                 OnPropertyChanged(nameof(NameValidationItem));
-                OnPropertyChanged(nameof(NameValidationItem));
             }
         }
 
@@ -49,7 +48,6 @@ namespace Syvaza.ViewModels
                 }
 
                 _startValidationItem = value;
-                OnPropertyChanged(nameof(StartValidationItem));
                 OnPropertyChanged(nameof(StartValidationItem));
             }
         }
@@ -66,7 +64,6 @@ namespace Syvaza.ViewModels
 
                 _prefixValidationItem = value;
                 OnPropertyChanged(nameof(PrefixValidationItem));
-                OnPropertyChanged(nameof(PrefixValidationItem));
             }
         }
 
@@ -82,7 +79,6 @@ namespace Syvaza.ViewModels
                 }
 
                 _project = value;
-                OnPropertyChanged(nameof(Project));
                 OnPropertyChanged(nameof(Project));
             }
         }
@@ -233,7 +229,6 @@ namespace Syvaza.ViewModels
 
                 isNameSelected = value;
                 OnPropertyChanged(nameof(IsNameSelected));
-                OnPropertyChanged(nameof(IsNameSelected));
             }
         }
 
@@ -250,7 +245,6 @@ namespace Syvaza.ViewModels
 
                 isStartSelected = value;
                 OnPropertyChanged(nameof(IsStartSelected));
-                OnPropertyChanged(nameof(IsStartSelected));
             }
         }
         
@@ -266,7 +260,6 @@ namespace Syvaza.ViewModels
                 }
 
                 isPrefixSelected = value;
-                OnPropertyChanged(nameof(IsPrefixSelected));
                 OnPropertyChanged(nameof(IsPrefixSelected));
             }
         }
