@@ -225,10 +225,9 @@ namespace Syvaza.SaveFile
                 {
                     var data = image.Encode();
 
-                    var now = DateTime.Now;
-                    // Only the level name fills the format, so levels with equal names overwrite
+                    // The file is named by the level alone, so levels with equal names overwrite
                     // each other's files.
-                    string name = string.Format("Scans_Map-{0}.png", level.Name, now.Hour, now.Millisecond);
+                    string name = string.Format("Scans_Map-{0}.png", level.Name);
                     return await DependencyService.Get<IFileService>().SavePhotoAsync(data.ToArray(), name);
                 }
             }
@@ -238,8 +237,7 @@ namespace Syvaza.SaveFile
                 using (var image = SKImage.FromBitmap(bitmapTargets))
                 {
                     var data = image.Encode();
-                    var now = DateTime.Now;
-                    string name = string.Format("Targets_Map-{0}.png", level.Name, now.Hour, now.Millisecond);
+                    string name = string.Format("Targets_Map-{0}.png", level.Name);
                     return await DependencyService.Get<IFileService>().SavePhotoAsync(data.ToArray(), name);
                 }
             }
